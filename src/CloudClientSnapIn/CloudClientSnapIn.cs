@@ -1,0 +1,57 @@
+using System.ComponentModel;
+using System.Management.Automation;
+
+namespace TorbeRo.Explorer.PSSnapIn
+{
+	[RunInstaller(true)]
+	public class CloudClientSnapIn : PSSnapIn
+	{
+		public override string Name
+		{
+			get
+			{
+				return "TorbeRo.Explorer.PSSnapIn";
+			}
+		}
+
+		public override string Vendor
+		{
+			get
+			{
+				return "TordaFen Lab Inc";
+			}
+		}
+
+		public override string VendorResource
+		{
+			get
+			{
+				return "TorbeRo.Explorer.PSSnapIn, TordaFen Lab";
+			}
+		}
+
+		public override string Description
+		{
+			get
+			{
+				return "TordaFen Explorer snap-in for PowerShell";
+			}
+		}
+
+		public override string DescriptionResource
+		{
+			get
+			{
+				return "TorbeRo.Explorer.PSSnapIn, TordaFen Browser snap-in for PowerShell";
+			}
+		}
+
+		public override string[] Formats
+		{
+			get
+			{
+				return new string[]{"TorbeRo.Explorer.PSSnapIn.dll.Formats.ps1xml"};
+			}
+		}
+	}
+}

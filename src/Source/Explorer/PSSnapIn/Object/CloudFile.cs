@@ -1,0 +1,17 @@
+using System;
+
+namespace TorbeRo.Explorer.PSSnapIn.Object
+{
+	public class CloudFile : CloudItem
+	{
+		internal TorbeRo.Client.IO.CloudFile File
+		{
+			get { return (TorbeRo.Client.IO.CloudFile)Item; }
+		}
+
+		internal CloudFile(TorbeRo.Client.IO.CloudFile folder)
+			: base(folder)
+		{
+		}
+	}
+}

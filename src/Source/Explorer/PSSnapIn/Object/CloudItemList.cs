@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace TorbeRo.Explorer.PSSnapIn.Object
+{
+	public class CloudItemList : List<CloudItem>
+	{
+		public CloudItemList()
+		{
+		}
+	}
+}

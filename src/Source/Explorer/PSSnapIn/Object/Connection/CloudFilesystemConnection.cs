@@ -1,0 +1,31 @@
+using System;
+using System.IO;
+using System.Management.Automation;
+using TorbeRo.Client;
+using TorbeRo.Client.Options;
+using TorbeRo.Base.Diagnostics;
+
+namespace TorbeRo.Explorer.PSSnapIn.Object.Connection
+{
+	public class CloudFilesystemConnection : BaseCloudConnection
+	{
+		private Client.ICloudInstance connection;
+
+		public CloudFilesystemConnection()
+		{
+		}
+		protected override Client.ICloudInstance Instance
+		{
+			get
+			{
+				if (connection == null)
+				{
+					TorbeRo.Client.Options.Settings accountInfo =
+						TorbeRo.Client.Options.PhysicalFileSettings.Default;
+					connection = CloudInstanceFactory.Create(accountInfo);
+				}
+				return connection;
+			}
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using TorbeRo.Client.IO;
+
+namespace TorbeRo.Explorer.PSSnapIn.Object
+{
+    public class CloudBucket : CloudFolder
+    {
+        internal CloudBucket(ICloudClientFolder folder) : base(folder)
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using TorbeRo.Client.IO;
+using TorbeRo.Client.Security;
+
+namespace TorbeRo.Explorer.PSSnapIn.Object
+{
+    public class CloudFile : CloudItem
+    {
+        internal CloudFile(ICloudClientFile file) : base(file)
+        {
+        }
+    }
+}

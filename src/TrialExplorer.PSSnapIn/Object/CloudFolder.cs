@@ -1,0 +1,32 @@
+using TorbeRo.Client.Command;
+using TorbeRo.Client.IO;
+
+namespace TorbeRo.Explorer.PSSnapIn.Object
+{
+    public class CloudFolder : CloudItem
+    {
+        /// <summary>
+        /// Ctor
+        /// </summary>
+        internal CloudFolder(ICloudClientFolder folder) : base(folder)
+        {
+        }
+
+        internal ICloudClientFolder Folder { get { return (ICloudClientFolder)Item; } }
+
+        internal virtual CloudFolder CreateCloudFolderObject(ICloudClientFolder folder)
+        {
+            return new CloudFolder(folder);
+        }
+
+        internal virtual CloudFile CreateCloudFileObject(ICloudClientFile file)
+        {
+            return new CloudFile(file);
+        }
+
+        internal virtual ICloudCommandFactory GetCommandFactory()
+        {
+            return new FilesystemCommandFactory();
+        }
+    }
+}
