@@ -4,7 +4,7 @@ using System.Management.Automation;
 namespace TorbeRo.Explorer.PSSnapIn
 {
 	[RunInstaller(true)]
-	public class CloudClientSnapIn : PSSnapIn
+	public class CloudClientSnapIn : System.Management.Automation.PSSnapIn
 	{
 		public override string Name
 		{

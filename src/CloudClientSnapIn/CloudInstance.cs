@@ -7,7 +7,7 @@ namespace TorbeRo.Explorer.PSSnapIn
 {
 	public class CloudInstanceFactory
 	{
-		public static CloudInstance Create(Settings settings)
+		public static CloudInstance Create(Client.Options.Settings settings)
 		{
 			if (settings is S3Settings)
 			{

@@ -65,10 +65,10 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
 				}
 
 				folder.Folder.ClearItems();
-				CloudItem[] folders = folder.Folder.GetCloudItem(Name);
+				CloudItem[] folders = folder.Folder.GetCloudFolder(Name);
 				if (folders.Length == 1)
 				{
-					CloudFolder folder = new CloudFolder(folders[0]);
+					CloudFolder folder = new CloudFolder((Client.IO.ICloudClientFolder)folders[0]);
 					WriteObject(folder);
 				}
 			}

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Management.Automation;
-using TorbeRo.Base.Data;
 using TorbeRo.Explorer.PSSnapIn.Commands.Base;
 using TorbeRo.Explorer.PSSnapIn.Object.ACL;
 using TorbeRo.Client;
@@ -90,6 +89,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
 					break;
 				case "ByACE":
 					cloudClientACE = CloudACE.Ace;
+					Item = CloudACE.Item;
 					break;
 			}
 

@@ -45,11 +45,13 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
                     if (removeUser)
                     {
                         Item.Item.GetPermissions().RemovePrincipal(UserName);
+                        Item.Item.GetPermissions().Save();
                         return;
                     }
                     break;
                 case "ByACE":
                     ace = CloudACE.Ace;
+                    Item = CloudACE.Item;
                     break;
             }
             

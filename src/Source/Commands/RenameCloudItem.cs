@@ -15,7 +15,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
     {
         protected override void ProcessRecord()
         {            
-            List<ICloudItem> cloudItems = this.GetItems();
+            var cloudItems = this.GetItems();
 
             if(cloudItems.Count!=1)
             {

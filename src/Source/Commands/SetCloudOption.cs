@@ -2,12 +2,12 @@ using System;
 using System.Management.Automation;
 
 using TorbeRo.Base;
-using TorbeRo.Base.IO;
 using TorbeRo.Base.Options;
 using TorbeRo.Client;
 using TorbeRo.Client.Chunks;
 using TorbeRo.Explorer.PSSnapIn.Commands.Base;
 using TorbeRo.Explorer.PSSnapIn.Properties;
+using HttpUtil = TorbeRo.Base.HttpUtil;
 
 namespace TorbeRo.Explorer.PSSnapIn.Commands
 {

@@ -6,6 +6,7 @@ using TorbeRo.Explorer.PSSnapIn.Object;
 using TorbeRo.Explorer.PSSnapIn.Object.Connection;
 using TorbeRo.Explorer.PSSnapIn.Properties;
 using TorbeRo.Base.Api;
+using CloudFolder = TorbeRo.Explorer.PSSnapIn.Object.CloudFolder;
 
 namespace TorbeRo.Explorer.PSSnapIn.Commands
 {

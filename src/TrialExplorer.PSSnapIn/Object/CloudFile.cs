@@ -3,7 +3,7 @@ using TorbeRo.Client.Security;
 
 namespace TorbeRo.Explorer.PSSnapIn.Object
 {
-    public class CloudFile : CloudItem
+    public partial class CloudFile : CloudItem
     {
         internal CloudFile(ICloudClientFile file) : base(file)
         {

@@ -14,12 +14,12 @@ namespace TorbeRo.Explorer.PSSnapIn.Object
 
         internal ICloudClientFolder Folder { get { return (ICloudClientFolder)Item; } }
 
-        internal virtual CloudFolder CreateCloudFolderObject(ICloudClientFolder folder)
+        internal virtual CloudFolder CreateCloudFolderObject(Client.IO.CloudFolder folder)
         {
             return new CloudFolder(folder);
         }
 
-        internal virtual CloudFile CreateCloudFileObject(ICloudClientFile file)
+        internal virtual CloudFile CreateCloudFileObject(Client.IO.CloudFile file)
         {
             return new CloudFile(file);
         }

@@ -45,6 +45,9 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands.Base
 			if (arg.Items.Count == 0)
 				return;
 
+			waitForComplete = true;
+			lasterror = null;
+
 			CommandFactory factory = GetCommandFactory();
 			try
 			{

@@ -1,10 +1,8 @@
 using System;
 using System.Management.Automation;
 using System.Threading;
-using TorbeRo.Explorer.PSSnapIn.Commands.Core;
 using TorbeRo.Explorer.PSSnapIn.Properties;
 using TorbeRo.Base;
-using TorbeRo.Base.Data;
 using TorbeRo.Client;
 using TorbeRo.Client.Command;
 using TorbeRo.Client.Command.CommandQueue;
@@ -70,6 +68,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands.Base
 		{
 			lock (m_waitLock)   // there is only a '.Wait' call below but may be added some code
 			{
+				m_stateWatcher = new StateWatcher();
 				CommandFactory factory = GetCommandFactory();
 
 				try

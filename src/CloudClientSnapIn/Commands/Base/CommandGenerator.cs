@@ -52,7 +52,18 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands.Base
 			{
 				m_factory.FillQueue(m_commandEventArgs);
 			};
-			generate.BeginInvoke(m_commandEventArgs, AsyncCallback, generate);
+			System.Threading.Tasks.Task.Run(() =>
+			{
+				try
+				{
+					generate(m_commandEventArgs);
+				}
+				catch (Exception ex)
+				{
+					Error = ex;
+				}
+				OnFinished();
+			});
 		}
 
 		public event EventHandler<ItemSkippedEventArgs> ItemSkipped

@@ -65,7 +65,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
 	///   <para></para>
     /// </example>
 	[Cmdlet(VerbsCommon.Set, "CloudItemStorageClass")]	
-	public class SetCloudItemStorageClass : SetCloudStorageClass
+	public class SetCloudItemStorageClass : BaseProgressCmdlet
 	{
 		/// <summary>
 		/// <para type="description">Item to be set to a new storage class.</para>

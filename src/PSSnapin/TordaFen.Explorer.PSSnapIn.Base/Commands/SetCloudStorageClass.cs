@@ -67,7 +67,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
     /// </example>
 	[Obsolete("This Cmdlet is obsolete. Use Set-CloudItemStorageClass instead.")]
     [Cmdlet(VerbsCommon.Set, "CloudStorageClass")]	
-	public class SetCloudStorageClass : BaseProgressCmdlet
+	public class SetCloudStorageClass : SetCloudItemStorageClass
     {
     }
 }

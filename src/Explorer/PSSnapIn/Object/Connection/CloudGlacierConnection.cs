@@ -176,7 +176,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Object.Glacier
 			return new PSArchive((Archive)file);
 		}
 
-		internal override CommandFactory GetCommandFactory()
+		internal override Client.Command.ICloudCommandFactory GetCommandFactory()
 		{
 			return new PSCommandFactory();
 		}

@@ -1,6 +1,5 @@
 using System;
 using System.Management.Automation;
-using TorbeRo.Base.Resources;
 using TorbeRo.Client;
 using TorbeRo.Client.Options;
 using TorbeRo.Client.Settings;

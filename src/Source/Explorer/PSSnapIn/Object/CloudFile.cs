@@ -2,7 +2,7 @@ using System;
 
 namespace TorbeRo.Explorer.PSSnapIn.Object
 {
-	public class CloudFile : CloudItem
+	public partial class CloudFile : CloudItem
 	{
 		internal TorbeRo.Client.IO.CloudFile File
 		{

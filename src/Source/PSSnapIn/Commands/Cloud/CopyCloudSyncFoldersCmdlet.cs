@@ -12,6 +12,7 @@ using TorbeRo.Explorer.PSSnapIn.Commands.Base;
 using TorbeRo.Explorer.PSSnapIn.Object;
 using TorbeRo.Explorer.PSSnapIn.Properties;
 using TorbeRo.S3Client.S3;
+using CloudFolder = TorbeRo.Explorer.PSSnapIn.Object.CloudFolder;
 
 namespace TorbeRo.Explorer.PSSnapIn.Commands
 {
@@ -131,6 +132,8 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
 
         protected void StartOperation(CommandAdapter arg)
         {
+            waitForComplete = true;
+            syncInProgress = true;
             Engine.Instance.AddCommands(GetCommandFactory(), arg, true);
             queue = arg.UpdateQueue();
 
@@ -186,7 +189,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
 
         private void queue_ProgressChanged(object sender, QueueProgressChangedEventArgs ea)
         {
-            if (queue.ErrorCount == 0 && queue.RemainCount != 0)
+            if (queue.ErrorCount == 0 && queue.RemainCount == 0)
             {
                 waitForComplete = false;
             }

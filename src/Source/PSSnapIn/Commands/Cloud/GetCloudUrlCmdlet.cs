@@ -6,6 +6,8 @@ using TorbeRo.Client.Options;
 using TorbeRo.Explorer.PSSnapIn.Commands.Base;
 using TorbeRo.Explorer.PSSnapIn.Object;
 using TorbeRo.Explorer.PSSnapIn.Properties;
+using CloudFolder = TorbeRo.Explorer.PSSnapIn.Object.CloudFolder;
+using CloudItem = TorbeRo.Client.CloudItem;
 
 namespace TorbeRo.Explorer.PSSnapIn.Commands
 {
@@ -20,7 +22,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
         [Parameter(Mandatory = true, ValueFromPipeline = true,
             HelpMessageResourceId = "Item", HelpMessageBaseName = "TorbeRo.Explorer.PSSnapIn.HelpMessages")]
         [ValidateNotNullOrEmpty]
-        public CloudItem Item { get; set; }
+        public Object.CloudItem Item { get; set; }
 
         [Parameter(Position = 0,
             HelpMessageResourceId = "Filter", HelpMessageBaseName = "TorbeRo.Explorer.PSSnapIn.HelpMessages", Mandatory = false)]

@@ -3,7 +3,6 @@ using System.IO;
 using System.Management.Automation;
 using TorbeRo.Client;
 using TorbeRo.Client.Options;
-using TorbeRo.Base.Diagnostics;
 
 namespace TorbeRo.Explorer.PSSnapIn.Object.Connection
 {
@@ -26,6 +25,11 @@ namespace TorbeRo.Explorer.PSSnapIn.Object.Connection
 				}
 				return connection;
 			}
+		}
+
+		protected override CloudFolder CreateCloudBucketObject(Client.IO.CloudFolder folder)
+		{
+			return new CloudFolder(folder);
 		}
 	}
 }

@@ -16,7 +16,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Object.Connection
 
 		internal CloudS3Connection(Client.Options.Settings settings)
 		{
-			m_instance = Client.CloudInstanceFactory.Create(settings);
+			m_instance = CloudInstanceFactory.Create(settings);
 		}
 
 		#region ICloudConnection Members
