@@ -322,15 +322,16 @@ namespace TorbeRo.Client.IO
 			return GetFiles(mask);
 		}
 
+		// The listing methods read what is there now; Items keeps what was read until ClearItems.
 		private T[] Matching<T>(string mask) where T : CloudClientItem
 		{
+			ClearItems();
 			return ChildItems.OfType<T>().Where(i => CBMWCUtil.MaskCheckPath(i.Name(), mask, false)).ToArray();
 		}
 
 		// The subfolder named name, made when it is missing.
 		internal CloudFolder GetOrCreateFolder(string name)
 		{
-			ClearItems();
 			CloudFolder existing = GetSubFolders(null).FirstOrDefault(f => string.Equals(f.Name(), name, StringComparison.Ordinal));
 			return existing ?? (CloudFolder)CreateFolder(name);
 		}
