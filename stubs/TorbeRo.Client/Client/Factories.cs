@@ -1,5 +1,5 @@
 // Stand-in for the maker's client library command factories that the cmdlets name (see README.md): each is the
-// regular factory under the name its caller uses.
+// regular factory under the name its caller uses (Factory also makes Get-Inventory's command).
 using System.Collections.Generic;
 using TorbeRo.Client.Command;
 using TorbeRo.Client.Reporting.Events;
@@ -35,6 +35,13 @@ namespace TorbeRo.Client.Commands
 		public static ICommandFactory Instance()
 		{
 			return s_instance;
+		}
+
+		protected override BaseCommand CreateCommand(SingleCommandEventArgs args, ICloudFileSystemEntry item)
+		{
+			if (args.CommandType == CommandType.CommandTypeInventory)
+				return new S3Client.Glacier.InventoryCommand((S3Client.Glacier.Vaults.Vault)item);
+			return base.CreateCommand(args, item);
 		}
 	}
 }
