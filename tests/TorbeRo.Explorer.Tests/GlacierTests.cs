@@ -46,7 +46,8 @@ public class GlacierTests(PowerShellFixture ps)
 		var archives = ps.Run("$v | Get-CloudItem");
 		Assert.Equal(new[] { "a.txt", "b.txt" }, archives.Prop<string>("DisplayName").Order());
 		Assert.All(archives.Output, a => Assert.Equal("PSArchive", a.BaseObject.GetType().Name));
-		ps.Run($"$v | Copy-CloudItem ($fs | Select-CloudFolder '{dst}') *");
+		// The retrieval lasts: the cmdlet writes its progress while it waits.
+		Assert.NotEqual(0, ps.Run($"$v | Copy-CloudItem ($fs | Select-CloudFolder '{dst}') *").Progress);
 		Assert.Equal(new[] { "Alpha", "Beta" }, new[] { "a.txt", "b.txt" }.Select(f => File.ReadAllText(Path.Combine(dst, f))));
 		Assert.Equal(archives.Prop<string>("ID").Order(), ps.Run("$v | Get-RetrievalJobs").Prop<string>("ArchiveID").Order());
 	}
