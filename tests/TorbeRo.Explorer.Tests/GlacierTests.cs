@@ -34,6 +34,15 @@ public class GlacierTests(PowerShellFixture ps)
 	}
 
 	[Fact]
+	public void MovingAFolderIntoAVaultUploadsItsFilesAndRemovesIt()
+	{
+		string src = ps.Tree("d/a.txt=Alpha", "d/e/b.txt=Beta", "keep.log=K");
+		ps.Run($"$v = Get-CloudGlacierConnection key secret | New-CloudBucket GM US; $fs | Select-CloudFolder '{src}' | Move-CloudItem $v d");
+		Assert.Equal(new[] { "keep.log" }, Directory.GetFileSystemEntries(src).Select(Path.GetFileName));
+		Assert.Equal("9 B", ps.Run("(Get-CloudGlacierConnection key secret | Select-CloudFolder US/GM).Size").Strings.Single());
+	}
+
+	[Fact]
 	public void FilesGoIntoAVaultAsArchivesAndComeBackThroughRetrieval()
 	{
 		string src = ps.Tree("a.txt=Alpha", "sub/b.txt=Beta"), dst = ps.Tree();

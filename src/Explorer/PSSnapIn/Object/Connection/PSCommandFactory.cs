@@ -18,11 +18,45 @@ namespace TorbeRo.Explorer.PSSnapIn.Object.Glacier
 			if (operation == null || !GlacierOptions.Instance.FlatMode)
 				return base.GenerateCommands(args);
 
-			var files = new List<ICloudFileSystemEntry>();
+			var commands = new List<BaseCommand>();
 			foreach (var item in operation.Items)
+			{
+				var files = new List<ICloudFileSystemEntry>();
 				AddFiles(item, files);
+				var fileCommands = base.GenerateCommands(new CloudOperation(files, operation.CommandType, operation.Source, operation.Destination, operation.Parameters));
+				if (item is ICloudClientFolder && operation.CommandType == CommandType.Move)
+					commands.Add(new FolderMoveCommand((ICloudClientFolder)item, fileCommands));
+				else
+					commands.AddRange(fileCommands);
+			}
+			return commands;
+		}
 
-			return base.GenerateCommands(new CloudOperation(files, operation.CommandType, operation.Source, operation.Destination, operation.Parameters));
+		/// <summary>
+		/// Moves the files under a folder into the vault one after another, then removes the emptied folder.
+		/// </summary>
+		private class FolderMoveCommand : BaseCommand
+		{
+			private readonly ICloudClientFolder m_folder;
+			private readonly IEnumerable<BaseCommand> m_files;
+
+			public FolderMoveCommand(ICloudClientFolder folder, IEnumerable<BaseCommand> files)
+				: base(CommandType.Move, folder)
+			{
+				m_folder = folder;
+				m_files = files;
+			}
+
+			protected override void Run()
+			{
+				foreach (var command in m_files)
+				{
+					command.Execute();
+					if (command.LastError != null)
+						throw command.LastError;
+				}
+				m_folder.Delete();
+			}
 		}
 
 		private static void AddFiles(ICloudFileSystemEntry item, List<ICloudFileSystemEntry> files)
