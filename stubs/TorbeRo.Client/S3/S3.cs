@@ -147,7 +147,7 @@ namespace TorbeRo.Client.IO
 namespace TorbeRo.Client
 {
 	// An S3 "folder": the keys under a prefix, with "/" as the delimiter; the bucket itself has the prefix "".
-	public class S3Folder : BucketFolder
+	public partial class S3Folder : BucketFolder
 	{
 		private readonly DateTime m_created;
 		private CloudClientACL m_acl;
@@ -292,7 +292,7 @@ namespace TorbeRo.Client
 namespace TorbeRo.S3Client.S3
 {
 	// The S3 file: an object as the listing gave it.
-	public class CloudBlob : Client.IO.CloudFile, ICloudClientFileS3
+	public partial class CloudBlob : Client.IO.CloudFile, ICloudClientFileS3
 	{
 		private readonly S3Object m_object;
 		private CloudClientACL m_acl;
