@@ -14,7 +14,6 @@ using TorbeRo.Client.Options;
 using TorbeRo.Client.Reporting.Events;
 using TorbeRo.Client.Reporting.Headers;
 using TorbeRo.Client.Security;
-using TorbeRo.Client.Security.Commands;
 using TorbeRo.S3Client;
 using TorbeRo.S3Client.Commands;
 using TorbeRo.S3Client.S3;
@@ -50,7 +49,7 @@ namespace TorbeRo.S3Client
 			S3Settings = (S3Settings)settings;
 			Client = S3Calls.CreateClient(S3Settings);
 			Account = new CloudAccount(string.IsNullOrEmpty(S3Settings.ServicePoint) ? S3Settings.AWSKey : S3Settings.AWSKey + "@" + S3Settings.ServicePoint,
-				() => S3Calls.Call(Client.ListBucketsAsync()).Buckets.OrEmpty().Select(b => (Client.IO.CloudFolder)new S3Folder(this, b.BucketName, string.Empty, b.CreationDate ?? DateTime.MinValue)));
+				() => S3Calls.Call(Client.ListBucketsAsync()).Buckets.OrEmpty().Select(b => (Client.IO.CloudFolder)new S3Folder(this, b.BucketName, string.Empty, b.CreationDate == null ? DateTime.MinValue : b.CreationDate.Value.ToLocalTime())));
 		}
 
 		internal IAmazonS3 Client { get; private set; }
@@ -258,16 +257,9 @@ namespace TorbeRo.Client
 			SseCustomerKey destinationKey = s3 == null ? null : s3.DestinationSseCustomerKey;
 			CloudBlob blob = source as CloudBlob;
 			if (blob != null && blob.Instance.SameService(Instance))
-				S3Calls.CopyObject(blob, BucketName, Key + name, options == null ? null : options.SourceSseCustomerKey, destinationKey, r =>
-				{
-					S3StorageClass storageClass = r.StorageClass;
-					ServerSideEncryptionMethod sse = r.ServerSideEncryptionMethod;
-					S3Calls.ApplyOptions(options, r.Headers, r.Metadata, ref storageClass, ref sse);
-					r.StorageClass = storageClass;
-					r.ServerSideEncryptionMethod = destinationKey == null ? sse : null;
-				});
+				S3Calls.CopyObject(blob, BucketName, Key + name, options == null ? null : options.SourceSseCustomerKey, destinationKey, r => S3Calls.Apply(r, options == null ? null : options.Headers, s3));
 			else
-				S3Calls.Upload(this, Key + name, name, source, options, destinationKey);
+				S3Calls.Upload(this, Key + name, name, source, options == null ? null : options.SourceSseCustomerKey, options == null ? null : options.Headers, s3);
 			ClearItems();
 		}
 
@@ -334,7 +326,7 @@ namespace TorbeRo.S3Client.S3
 
 		public override DateTime LastModified()
 		{
-			return m_object.LastModified ?? DateTime.MinValue;
+			return m_object.LastModified == null ? DateTime.MinValue : m_object.LastModified.Value.ToLocalTime();
 		}
 
 		public StorageClass GetStorageClass()
@@ -416,14 +408,8 @@ namespace TorbeRo.S3Client.S3
 			{
 				case CommandType.SetHeaders:
 					MfuSetHeaders set = (MfuSetHeaders)args.Argument;
-					return new S3ObjectCommand(args.CommandType, item, b => S3Calls.CopyObject(b, b.BucketName, b.Key, set.SseOptions.SourceKey, set.SseOptions.DestinationKey, r =>
-					{
-						S3StorageClass storageClass = r.StorageClass;
-						ServerSideEncryptionMethod sse = r.ServerSideEncryptionMethod;
-						S3Calls.ApplyHeaders(set.Headers, r.Headers, r.Metadata, ref storageClass, ref sse);
-						r.StorageClass = storageClass;
-						r.ServerSideEncryptionMethod = sse;
-					}));
+					return new S3ObjectCommand(args.CommandType, item, b => S3Calls.CopyObject(b, b.BucketName, b.Key, set.SseOptions.SourceKey, set.SseOptions.DestinationKey,
+						r => S3Calls.Apply(r, set.Headers, null)));
 				case CommandType.CommandTypeSetObjectStorageClass:
 					UpdateStorageClassCommandArgs storage = (UpdateStorageClassCommandArgs)args.Argument;
 					return new S3ObjectCommand(args.CommandType, item, b => S3Calls.CopyObject(b, b.BucketName, b.Key, storage.CommandCommonArgs.SourceSseCustomerKey,

@@ -12,7 +12,6 @@ using Amazon.S3.Model;
 using Amazon.S3.Transfer;
 using TorbeRo.Base.HttpUtil;
 using TorbeRo.Client;
-using TorbeRo.Client.Command;
 using TorbeRo.Client.Options;
 using TorbeRo.Client.Security;
 using TorbeRo.Core.TransferManagement;
@@ -136,25 +135,26 @@ namespace TorbeRo.S3Client.S3
 			Call(source.Instance.Client.CopyObjectAsync(request));
 		}
 
-		// Uploads source's bytes as folder's key; in parts of ChunkSizeKB when chunks are on and the file is larger.
-		public static void Upload(S3Folder folder, string key, string name, Client.IO.CloudFile source, CopyMoveOptions options, SseCustomerKey destinationKey)
+		// Uploads source's bytes as folder's key (Content-Type by the name's extension unless the headers give one); in
+		// parts of ChunkSizeKB when chunks are on and the file is larger.
+		public static void Upload(S3Folder folder, string key, string name, Client.IO.CloudFile source, SseCustomerKey sourceKey, HttpFileHeaders headers, S3SpecificArguments s3)
 		{
 			AdvancedOptions advanced = GlobalOptions.Instance.AdvancedOptions;
 			long partSize = advanced.ChunkSizeKB * 1024;
-			using (Stream input = Seekable(source.OpenRead(options == null ? null : options.SourceSseCustomerKey)))
+			using (Stream input = Seekable(source.OpenRead(sourceKey)))
 			using (TransferUtility transfer = new TransferUtility(folder.Instance.Client, new TransferUtilityConfig { MinSizeBeforePartUpload = advanced.UseChunks ? partSize : long.MaxValue }))
 			{
 				TransferUtilityUploadRequest request = new TransferUtilityUploadRequest { BucketName = folder.BucketName, Key = key, InputStream = input, PartSize = partSize, AutoCloseStream = false };
 				request.Headers.ContentType = Client.Settings.MimeContentTypeProvider.GetContentType(name);
 				S3StorageClass storageClass = null;
 				ServerSideEncryptionMethod sse = null;
-				ApplyOptions(options, request.Headers, request.Metadata, ref storageClass, ref sse);
+				Apply(headers, s3, request.Headers, request.Metadata, ref storageClass, ref sse);
 				request.StorageClass = storageClass;
 				request.ServerSideEncryptionMethod = sse;
-				if (destinationKey != null)
+				if (s3 != null && s3.DestinationSseCustomerKey != null)
 				{
 					request.ServerSideEncryptionCustomerMethod = ServerSideEncryptionCustomerMethod.AES256;
-					request.ServerSideEncryptionCustomerProvidedKey = destinationKey.Base64;
+					request.ServerSideEncryptionCustomerProvidedKey = s3.DestinationSseCustomerKey.Base64;
 				}
 				transfer.UploadAsync(request).GetAwaiter().GetResult();
 			}
@@ -174,21 +174,18 @@ namespace TorbeRo.S3Client.S3
 			return copy;
 		}
 
-		// What the copy options ask of a new object: their headers, then the S3 arguments' storage class and SSE.
-		public static void ApplyOptions(CopyMoveOptions options, HeadersCollection headers, MetadataCollection metadata, ref S3StorageClass storageClass, ref ServerSideEncryptionMethod sse)
+		public static void Apply(CopyObjectRequest request, HttpFileHeaders headers, S3SpecificArguments s3)
 		{
-			if (options == null)
-				return;
-			ApplyHeaders(options.Headers, headers, metadata, ref storageClass, ref sse);
-			S3SpecificArguments s3 = options.SpecificArguments as S3SpecificArguments;
-			if (s3 != null && s3.StorageClass != null)
-				storageClass = ToS3(s3.StorageClass.Value);
-			if (s3 != null && s3.GetSseParameters() != null && s3.GetSseParameters().ServerSideEncryption == ServerSideEncryption.AES256)
-				sse = ServerSideEncryptionMethod.AES256;
+			S3StorageClass storageClass = request.StorageClass;
+			ServerSideEncryptionMethod sse = request.ServerSideEncryptionMethod;
+			Apply(headers, s3, request.Headers, request.Metadata, ref storageClass, ref sse);
+			request.StorageClass = storageClass;
+			request.ServerSideEncryptionMethod = sse;
 		}
 
-		// x-amz-meta-* become metadata, storage class and SSE their own settings, the rest plain headers.
-		public static void ApplyHeaders(HttpFileHeaders source, HeadersCollection headers, MetadataCollection metadata, ref S3StorageClass storageClass, ref ServerSideEncryptionMethod sse)
+		// What the user asks of an object: x-amz-meta-* headers become metadata, storage class and SSE headers their
+		// own settings, the rest plain headers; then the S3 arguments' storage class and SSE.
+		private static void Apply(HttpFileHeaders source, S3SpecificArguments s3, HeadersCollection headers, MetadataCollection metadata, ref S3StorageClass storageClass, ref ServerSideEncryptionMethod sse)
 		{
 			foreach (HttpFileHeader header in source == null ? Enumerable.Empty<HttpFileHeader>() : source.Values)
 			{
@@ -201,6 +198,10 @@ namespace TorbeRo.S3Client.S3
 				else
 					headers[header.Name] = header.Value;
 			}
+			if (s3 != null && s3.StorageClass != null)
+				storageClass = ToS3(s3.StorageClass.Value);
+			if (s3 != null && s3.GetSseParameters() != null && s3.GetSseParameters().ServerSideEncryption == ServerSideEncryption.AES256)
+				sse = ServerSideEncryptionMethod.AES256;
 		}
 
 		// A storage class by its S3 name (STANDARD_IA) or its name here (Infrequent).
@@ -261,12 +262,13 @@ namespace TorbeRo.S3Client.S3
 			return new CloudClientACL(aces, acl => SaveAcl(instance, bucket, key, acl));
 		}
 
-		// Writes the list as the object's ("" = the bucket's) grants, in the x-amz-grant-* headers; the owner stays.
+		// Writes the list as the object's ("" = the bucket's) grants, in the x-amz-grant-* headers; the owner stays. A
+		// grantee is a group by its URI, a user by canonical id, or else by e-mail.
 		public static void SaveAcl(S3Instance instance, string bucket, string key, CloudClientACL acl)
 		{
 			Func<Func<CloudClientACE, bool>, string> grantees = has =>
 			{
-				string list = string.Join(", ", acl.Where(has).Select(a => a.Principal.IsGroup ? "uri=\"" + a.UserName + "\""
+				string list = string.Join(", ", acl.Where(has).Select(a => a.Principal.IsGroup || a.UserName.Contains("://") ? "uri=\"" + a.UserName + "\""
 					: a.Principal.Id != null ? "id=\"" + a.Principal.Id + "\"" : "emailAddress=\"" + a.UserName + "\""));
 				return list.Length == 0 ? null : list;
 			};
