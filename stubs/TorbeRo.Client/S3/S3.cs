@@ -49,7 +49,8 @@ namespace TorbeRo.S3Client
 			S3Settings = (S3Settings)settings;
 			Client = S3Calls.CreateClient(S3Settings);
 			Account = new CloudAccount(string.IsNullOrEmpty(S3Settings.ServicePoint) ? S3Settings.AWSKey : S3Settings.AWSKey + "@" + S3Settings.ServicePoint,
-				() => S3Calls.Call(Client.ListBucketsAsync()).Buckets.OrEmpty().Select(b => (Client.IO.CloudFolder)new S3Folder(this, b.BucketName, string.Empty, b.CreationDate == null ? DateTime.MinValue : b.CreationDate.Value.ToLocalTime())));
+				() => S3Calls.Call(Client.ListBucketsAsync()).Buckets.OrEmpty()
+					.Select(b => (Client.IO.CloudFolder)new S3Folder(this, b.BucketName, string.Empty, b.CreationDate == null ? DateTime.MinValue : b.CreationDate.Value.ToLocalTime())));
 		}
 
 		internal IAmazonS3 Client { get; private set; }
