@@ -29,7 +29,7 @@ public class FileSystemTests(PowerShellFixture ps)
 	public void SelectCloudFolderByPathSubfolderAndParent()
 	{
 		string dir = ps.Tree("sub/x.txt=1");
-		Assert.Equal(new[] { "sub" }, ps.Run($"($fs | Select-CloudFolder '{dir}' | Select-CloudFolder s*).DisplayName").Strings);
+		Assert.Equal(new[] { "x.txt" }, ps.Run($"($fs | Select-CloudFolder '{dir}' | Select-CloudFolder s* | Get-CloudItem).DisplayName").Strings);
 		Assert.Equal(new[] { Path.GetFileName(dir) }, ps.Run($"($fs | Select-CloudFolder '{dir}/sub' | Select-CloudFolder ..).DisplayName").Strings);
 
 		var missing = ps.Run($"$fs | Select-CloudFolder '{dir}/nope'");

@@ -92,7 +92,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
                             result[i] = new CloudFolder(subFolders[i]);
                         }
 
-                        WriteObject(result);
+                        WriteObject(result, true);
                     }
                     break;
             }

@@ -446,6 +446,7 @@ namespace TorbeRo.Client.Command.CommandQueue
 		private readonly object m_eventLock = new object();
 		private readonly Queue<BaseCommand> m_waiting = new Queue<BaseCommand>();
 		private readonly List<QueueItemStatusChange> m_errors = new List<QueueItemStatusChange>();
+		private readonly HashSet<BaseCommand> m_running = new HashSet<BaseCommand>();
 		private readonly List<Thread> m_workers = new List<Thread>();
 		private EventHandler<QueueItemStatusChangedEventArgs> m_statusChanged;
 		private EventHandler m_queueCompleted;
@@ -479,19 +480,19 @@ namespace TorbeRo.Client.Command.CommandQueue
 		public event EventHandler QueueItemRangeAdded;
 		public event EventHandler<OperationEventArgs> QueueItemCompleted;
 
-		// A handler added after a command failed is told of that failure at once.
+		// A handler added late is told at once of the commands running and of those that failed.
 		public event EventHandler<QueueItemStatusChangedEventArgs> StatusChanged
 		{
 			add
 			{
-				QueueItemStatusChange[] errors;
+				QueueItemStatusChange[] changes;
 				lock (m_lock)
 				{
 					m_statusChanged += value;
-					errors = m_errors.ToArray();
+					changes = m_running.Select(c => new QueueItemStatusChange(c, QueueItemStatus.Sending)).Concat(m_errors).ToArray();
 				}
-				foreach (QueueItemStatusChange error in errors)
-					value(this, new QueueItemStatusChangedEventArgs(error));
+				foreach (QueueItemStatusChange change in changes)
+					value(this, new QueueItemStatusChangedEventArgs(change));
 			}
 			remove { lock (m_lock) m_statusChanged -= value; }
 		}
@@ -620,6 +621,8 @@ namespace TorbeRo.Client.Command.CommandQueue
 
 		private void Run(BaseCommand command)
 		{
+			lock (m_lock)
+				m_running.Add(command);
 			RaiseStatus(new QueueItemStatusChange(command, QueueItemStatus.Sending));
 			GeneralOptions options = GlobalOptions.Instance.GeneralOptions;
 			command.Execute();
@@ -632,6 +635,7 @@ namespace TorbeRo.Client.Command.CommandQueue
 			QueueItemStatusChange change = new QueueItemStatusChange(command, command.LastError == null ? QueueItemStatus.Completed : QueueItemStatus.Error);
 			lock (m_lock)
 			{
+				m_running.Remove(command);
 				if (command.LastError == null)
 					SuccessCount++;
 				else
