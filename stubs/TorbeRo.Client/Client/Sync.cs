@@ -229,6 +229,8 @@ namespace TorbeRo.Client
 		internal CommandQueue(ExecutionQueue queue)
 		{
 			m_queue = queue;
+			// The sync cmdlet keeps no hold of the queue: its workers go once the sync is done.
+			m_queue.QueueCompleted += (s, e) => m_queue.Dispose();
 		}
 
 		public int SuccessCount { get { return m_queue.SuccessCount; } }
