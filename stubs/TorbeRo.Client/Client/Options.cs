@@ -2,6 +2,8 @@
 // options object and the options the stand-in's work has a knob for.
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Http;
 using System.Text.Json;
 using TorbeRo.Base.HttpUtil;
 using TorbeRo.Client.Chunks;
@@ -201,6 +203,24 @@ namespace TorbeRo.Core.TransferManagement
 		public static void IgnoreSSLValidation(bool ignore)
 		{
 			IgnoreSSL = ignore;
+		}
+
+		// The HTTP handler with the saved proxy (IsAutoProxy: use one; UseAutoProxyScript: the system's, else the given
+		// address) and, when IgnoreSSLValidation is on, any server certificate accepted.
+		internal static HttpClientHandler CreateHandler()
+		{
+			Client.ProxyOptions proxy = Client.GlobalOptions.Instance.Proxy;
+			HttpClientHandler handler = new HttpClientHandler { UseProxy = proxy.IsAutoProxy };
+			if (proxy.IsAutoProxy && !proxy.UseAutoProxyScript)
+			{
+				handler.Proxy = new WebProxy(proxy.ProxyServerAddress, proxy.ProxyServerPort)
+				{
+					Credentials = proxy.UseProxyServerAuthentication ? new NetworkCredential(proxy.ProxyServerUsername, proxy.ProxyServerPassword) : null
+				};
+			}
+			if (IgnoreSSL)
+				handler.ServerCertificateCustomValidationCallback = HttpClientHandler.DangerousAcceptAnyServerCertificateValidator;
+			return handler;
 		}
 	}
 }

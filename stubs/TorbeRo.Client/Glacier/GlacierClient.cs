@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
@@ -26,18 +25,7 @@ namespace TorbeRo.S3Client.Glacier
 		public GlacierClient(GlacierSettings settings)
 		{
 			m_settings = settings;
-			ProxyOptions proxy = GlobalOptions.Instance.Proxy;
-			HttpClientHandler handler = new HttpClientHandler { UseProxy = proxy.IsAutoProxy };
-			if (proxy.IsAutoProxy && !proxy.UseAutoProxyScript)
-			{
-				handler.Proxy = new WebProxy(proxy.ProxyServerAddress, proxy.ProxyServerPort)
-				{
-					Credentials = proxy.UseProxyServerAuthentication ? new NetworkCredential(proxy.ProxyServerUsername, proxy.ProxyServerPassword) : null
-				};
-			}
-			if (ConfigHelper.IgnoreSSL)
-				handler.ServerCertificateCustomValidationCallback = (message, certificate, chain, errors) => true;
-			m_http = new HttpClient(handler);
+			m_http = new HttpClient(ConfigHelper.CreateHandler());
 		}
 
 		public GlacierSettings Settings

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Amazon.Runtime;
@@ -286,22 +285,12 @@ namespace TorbeRo.S3Client.S3
 				}));
 		}
 
-		// The HTTP client with the saved proxy (IsAutoProxy: use one; UseAutoProxyScript: the system's, else the given
-		// address) and, when IgnoreSSLValidation is on, any server certificate accepted.
+		// The HTTP client with the saved proxy and the certificate check of ConfigHelper.
 		private class HttpFactory : HttpClientFactory
 		{
 			public override HttpClient CreateHttpClient(IClientConfig clientConfig)
 			{
-				ProxyOptions proxy = GlobalOptions.Instance.Proxy;
-				HttpClientHandler handler = new HttpClientHandler { UseProxy = proxy.IsAutoProxy };
-				if (proxy.IsAutoProxy && !proxy.UseAutoProxyScript)
-					handler.Proxy = new WebProxy(proxy.ProxyServerAddress, proxy.ProxyServerPort)
-					{
-						Credentials = proxy.UseProxyServerAuthentication ? new NetworkCredential(proxy.ProxyServerUsername, proxy.ProxyServerPassword) : null
-					};
-				if (ConfigHelper.IgnoreSSL)
-					handler.ServerCertificateCustomValidationCallback = HttpClientHandler.DangerousAcceptAnyServerCertificateValidator;
-				return new HttpClient(handler) { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
+				return new HttpClient(ConfigHelper.CreateHandler()) { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
 			}
 
 			// The SDK shares clients between configurations with the same string: these settings must be part of it.
