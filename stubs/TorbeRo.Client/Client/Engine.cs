@@ -279,7 +279,7 @@ namespace TorbeRo.Client.Command
 				if (command != null)
 					commands.Add(command);
 				else if (args.Generator != null)
-					args.Generator.OnItemSkipped(new ItemSkippedEventArgs(item, args.CommandType + " does not apply to " + item.FullPath));
+					args.Generator.OnItemSkipped(new ItemSkippedEventArgs(item));
 			}
 			return commands;
 		}
@@ -316,8 +316,6 @@ namespace TorbeRo.Client.Command
 	public class CommandExecutor
 	{
 		private static readonly CommandExecutor s_instance = new CommandExecutor();
-		private int m_activeQueues;
-		private int m_progressCount;
 
 		public static CommandExecutor GetInstance()
 		{
@@ -328,7 +326,6 @@ namespace TorbeRo.Client.Command
 		public void ExecuteCommand(CommandFactory factory, SingleCommandEventArgs args, bool start)
 		{
 			ExecutionQueue queue = GetCommandQueue(false, true, factory);
-			Interlocked.Increment(ref m_progressCount);
 			args.AssignQueue(queue);
 			factory.FillQueue(args);
 			if (start)
@@ -337,18 +334,16 @@ namespace TorbeRo.Client.Command
 
 		public ExecutionQueue GetCommandQueue(bool start, bool ownThreads, CommandFactory factory)
 		{
-			Interlocked.Increment(ref m_activeQueues);
 			return new ExecutionQueue();
 		}
 
+		// Each operation has a queue of its own, ended by its Dispose: nothing is held for the factory.
 		public void ReleaseCommandQueue(CommandFactory factory)
 		{
-			Interlocked.Decrement(ref m_activeQueues);
 		}
 
 		public void DecreaseProgressCount(CommandFactory factory)
 		{
-			Interlocked.Decrement(ref m_progressCount);
 		}
 	}
 

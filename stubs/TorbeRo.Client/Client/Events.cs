@@ -59,14 +59,12 @@ namespace TorbeRo.Client.Reporting.Events
 
 	public class ItemSkippedEventArgs : EventArgs
 	{
-		public ItemSkippedEventArgs(ICloudFileSystemEntry item, string reason)
+		public ItemSkippedEventArgs(ICloudFileSystemEntry item)
 		{
 			Item = item;
-			Reason = reason;
 		}
 
 		public ICloudFileSystemEntry Item { get; private set; }
-		public string Reason { get; private set; }
 	}
 
 	public class QueueItemStatusChangedEventArgs : EventArgs

@@ -61,12 +61,8 @@ namespace TorbeRo.S3Client.ClientCommand
 	{
 		public ClientCommandRename(string newName, ICloudFileSystemInfo info)
 		{
-			NewName = newName;
-			Info = info;
 		}
 
-		public string NewName { get; private set; }
-		public ICloudFileSystemInfo Info { get; private set; }
 		public CommandCopy.CommandRenameObject Data { get; set; }
 	}
 }
@@ -75,7 +71,7 @@ namespace TorbeRo.S3Client.CommandCopy
 {
 	public class CommandRenameObject
 	{
-		// The key the source object is encrypted with, and the key to write the renamed object with.
+		// The key the source object is encrypted with; the renamed object is written with the same key.
 		public SseCustomerKey SourceSseCustomerKeyEncryption { get; set; }
 		public SseCustomerKey SourceSseCustomerKey { get; set; }
 	}
