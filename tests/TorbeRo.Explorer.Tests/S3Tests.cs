@@ -167,15 +167,18 @@ public class S3Tests(PowerShellFixture ps)
 		Assert.Equal(Items(one), Items(two));
 	}
 
-	[Fact]
-	public void MoveLocalToS3AndS3ToLocalLeavesNothingBehind()
+	[Theory]
+	[InlineData(1)]
+	[InlineData(4)]
+	public void MoveATreeLocalToS3AndS3ToLocalTakesItWholeAndLeavesNothingBehind(int threads)
 	{
-		string src = ps.Tree("a.txt=A", "d/e.txt=E", "keep.log=K"), back = ps.Tree(), b = Bucket();
-		ps.Run($"$fs | Select-CloudFolder '{src}' | Move-CloudItem ($s3 | Select-CloudFolder {b}) 'a.txt;d'");
-		Assert.Equal(new[] { "keep.log=K" }, Files(src));
+		string[] tree = { "a.txt=A", "d/e.txt=E", "d/s/f.txt=F", "d/s/t/g.txt=G", "d/u/h.txt=H", "d/u/i.txt=I", "d/v/j.txt=J", "d/w/k.txt=K" };
+		string src = ps.Tree(tree.Append("keep.log=L").ToArray()), back = ps.Tree(), b = Bucket();
+		ps.Run($"Set-CloudOption -ThreadCount {threads}; $fs | Select-CloudFolder '{src}' | Move-CloudItem ($s3 | Select-CloudFolder {b}) 'a.txt;d'");
+		Assert.Equal(new[] { "keep.log=L" }, Files(src));
 		Assert.Equal(new[] { "d Folder", "a.txt File 1 B STANDARD" }, Items(b));
-		ps.Run($"$s3 | Select-CloudFolder {b} | Move-CloudItem ($fs | Select-CloudFolder '{back}') *");
-		Assert.Equal(new[] { "a.txt=A", "d/e.txt=E" }, Files(back));
+		ps.Run($"$s3 | Select-CloudFolder {b} | Move-CloudItem ($fs | Select-CloudFolder '{back}') *; Set-CloudOption -ThreadCount 2");
+		Assert.Equal(tree.Order(), Files(back));
 		Assert.Empty(Items(b));
 	}
 
@@ -295,6 +298,68 @@ public class S3Tests(PowerShellFixture ps)
 
 		foreach (string switches in new[] { "-None -SSE", $"-None -DstSseKey {Key}", $"-SSE -DstSseKey {Key}" })
 			Assert.Contains("mutual exclusive", Run(b, $"$f | Get-CloudItem a.txt | Set-CloudItemServerSideEncryption {switches}").Errors.Single());
+	}
+
+	[Fact]
+	public void InPlaceChangesAndRenameKeepTheObjectsGrants()
+	{
+		string b = Bucket("a.txt=A");
+		Run(b, "$f | Get-CloudItem a.txt | Add-CloudItemPermission http://acs.amazonaws.com/groups/global/AllUsers -Read");
+		string[] grants = Acl(b, "a.txt");
+		Run(b, "$a = $f | Get-CloudItem a.txt; $a | Set-CloudItemStorageClass -StorageClass standard_ia; $a | Set-CloudItemServerSideEncryption -SSE; " +
+			"$a | Add-CloudItemHeaders -Headers (New-CloudHeaders x-amz-meta-a 1); $f | Rename-CloudItem a.txt b.txt");
+		Assert.Equal(new[] { "webfile:FullControl", "http://acs.amazonaws.com/groups/global/AllUsers:Read" }, grants);
+		Assert.Equal(grants, Acl(b, "b.txt"));
+	}
+
+	[Fact]
+	public void CopyOptionsKeepAnOverwrittenObjectsHeadersAndGrantsAndGiveACopyTheSourcesGrants()
+	{
+		string src = ps.Tree("a.txt=new"), one = Bucket("a.txt=old!"), two = Bucket();
+		Run(one, "$a = $f | Get-CloudItem a.txt; $a | Add-CloudItemHeaders -Headers (New-CloudHeaders Cache-Control max-age=5); " +
+			"$a | Add-CloudItemPermission http://acs.amazonaws.com/groups/global/AllUsers -Read");
+		string[] grants = Acl(one, "a.txt");
+		ps.Run("Set-CloudOption -KeepExistingHeaders $true -DoNotChangePermissionsForExisting $true -KeepExistingPemissionsOnCloudCopy $true; " +
+			$"$fs | Select-CloudFolder '{src}' | Copy-CloudItem ($s3 | Select-CloudFolder {one}) a.txt; $s3 | Select-CloudFolder {one} | Copy-CloudItem ($s3 | Select-CloudFolder {two}) a.txt; " +
+			"Set-CloudOption -KeepExistingHeaders $false -DoNotChangePermissionsForExisting $false -KeepExistingPemissionsOnCloudCopy $false");
+		string[] headers = Headers(one, "a.txt");
+		Assert.Contains("Content-Length=3", headers);
+		Assert.Contains("Cache-Control=max-age=5", headers);
+		Assert.Equal(grants, Acl(one, "a.txt"));
+		Assert.Equal(grants, Acl(two, "a.txt"));
+	}
+
+	[Fact]
+	public async Task AFailedUploadIsTriedOnceAndRetryAttemptsTimesMore()
+	{
+		// A server that fails every upload and counts them, and answers the rest with an empty 200.
+		var free = new TcpListener(IPAddress.Loopback, 0);
+		free.Start();
+		int port = ((IPEndPoint)free.LocalEndpoint).Port, puts = 0;
+		free.Stop();
+		var listener = new HttpListener();
+		listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+		listener.Start();
+		Task serve = Task.Run(() =>
+		{
+			while (true)
+			{
+				// Ends (throwing) once the listener is stopped.
+				HttpListenerContext context = listener.GetContext();
+				if (context.Request.HttpMethod == "PUT")
+				{
+					Interlocked.Increment(ref puts);
+					context.Response.StatusCode = 500;
+				}
+				context.Response.Close();
+			}
+		});
+		var copy = ps.Run($"Set-CloudOption -RetryAttempts 2 -RetryInterval 0; $f = Get-CloudS3Connection k s -Endpoint 127.0.0.1:{port} -UseSSL:$false | Select-CloudFolder b; " +
+			$"$fs | Select-CloudFolder '{ps.Tree("a.txt=A")}' | Copy-CloudItem $f a.txt; Set-CloudOption -RetryAttempts 0 -RetryInterval 1");
+		listener.Stop();
+		await serve.ContinueWith(_ => { });
+		Assert.NotEmpty(copy.Errors);
+		Assert.Equal(3, puts);
 	}
 
 	[Fact]

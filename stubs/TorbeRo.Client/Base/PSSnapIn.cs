@@ -8,20 +8,8 @@ namespace System.Management.Automation
 		public abstract string Name { get; }
 		public abstract string Vendor { get; }
 		public abstract string Description { get; }
-
-		public virtual string VendorResource
-		{
-			get { return null; }
-		}
-
-		public virtual string DescriptionResource
-		{
-			get { return null; }
-		}
-
-		public virtual string[] Formats
-		{
-			get { return null; }
-		}
+		public abstract string VendorResource { get; }
+		public abstract string DescriptionResource { get; }
+		public abstract string[] Formats { get; }
 	}
 }

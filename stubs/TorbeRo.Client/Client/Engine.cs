@@ -12,6 +12,8 @@ using TorbeRo.Client.Compare;
 using TorbeRo.Client.IO;
 using TorbeRo.Client.Queue;
 using TorbeRo.Client.Reporting.Events;
+using TorbeRo.S3Client.Glacier.Vaults;
+using TorbeRo.S3Client.Options;
 using TorbeRo.S3Client.S3;
 
 namespace TorbeRo.Client.Command
@@ -135,27 +137,24 @@ namespace TorbeRo.Client.Command
 
 		protected override void Run()
 		{
-			CloudFolder target = m_destination.GetOrCreateFolder(m_source.Name());
+			// A vault holds no folders: in flat mode the files under a folder go into the vault itself.
+			CloudFolder target = m_destination is Vault && GlacierOptions.Instance.FlatMode ? m_destination : m_destination.GetOrCreateFolder(m_source.Name());
 			m_source.ClearItems();
 			List<BaseCommand> children = new List<BaseCommand>();
 			children.AddRange(m_source.GetSubFolders(null).Select(f => new FolderTransferCommand(m_type, f, target, m_options)));
 			children.AddRange(m_source.GetFiles(null).Select(f => new TransferCommand(m_type, f, target, m_options)));
 			children.ForEach(c => c.Parent = this);
-			m_remaining = children.Count;
+			// The folder itself is unfinished until the queue is done with it, so that Finish runs once.
+			m_remaining = children.Count + 1;
 			Queue.AddRange(children);
 		}
 
 		internal override void OnExecuted()
 		{
-			if (LastError != null)
-			{
-				if (Parent != null)
-					Parent.ChildDone(false);
-			}
-			else if (m_remaining == 0)
-			{
-				Finish();
-			}
+			if (LastError == null)
+				ChildDone(true);
+			else if (Parent != null)
+				Parent.ChildDone(false);
 		}
 
 		internal void ChildDone(bool ok)
@@ -279,7 +278,7 @@ namespace TorbeRo.Client.Command
 				if (command != null)
 					commands.Add(command);
 				else if (args.Generator != null)
-					args.Generator.OnItemSkipped(new ItemSkippedEventArgs(item));
+					args.Generator.OnItemSkipped(new ItemSkippedEventArgs());
 			}
 			return commands;
 		}

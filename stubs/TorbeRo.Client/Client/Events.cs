@@ -59,12 +59,6 @@ namespace TorbeRo.Client.Reporting.Events
 
 	public class ItemSkippedEventArgs : EventArgs
 	{
-		public ItemSkippedEventArgs(ICloudFileSystemEntry item)
-		{
-			Item = item;
-		}
-
-		public ICloudFileSystemEntry Item { get; private set; }
 	}
 
 	public class QueueItemStatusChangedEventArgs : EventArgs

@@ -136,8 +136,8 @@ namespace TorbeRo.Client.IO
 		}
 	}
 
-	// What every item kind shares; the kinds fill in the abstract members.
-	public abstract class CloudClientItem : ICloudClientFolderItem, ICloudFileSystemInfo
+	// What every item kind shares; the kinds fill in the abstract members (URLs and access lists: S3UrlItems.cs).
+	public abstract partial class CloudClientItem : ICloudClientFolderItem, ICloudFileSystemInfo
 	{
 		protected CloudClientItem(Options.Settings settings)
 		{
@@ -150,11 +150,7 @@ namespace TorbeRo.Client.IO
 		public abstract string FullName();
 		public abstract void Delete();
 		public abstract ObjectType Type();
-
-		public virtual DateTime LastModified()
-		{
-			return DateTime.MinValue;
-		}
+		public abstract DateTime LastModified();
 
 		// Renames the item in its folder.
 		internal abstract void Rename(string newName, SseCustomerKey sourceKey);
@@ -179,24 +175,9 @@ namespace TorbeRo.Client.IO
 			get { return FullName(); }
 		}
 
-		public virtual object Affect
-		{
-			get { return null; }
-		}
-
 		public CloudClientACL ACL
 		{
 			get { return GetPermissions(); }
-		}
-
-		public virtual CloudClientACL GetPermissions()
-		{
-			throw new NotSupportedException("Permissions are kept for S3 items only.");
-		}
-
-		public virtual string GetUrl(UrlType type, string cname, DateTime? expire, bool torrent, bool chilpIt, PolicySettings policy)
-		{
-			throw new NotSupportedException("URLs are given for S3 items only.");
 		}
 
 		public ICloudFileSystemInfo GetCloudFileSystemInfo()
@@ -247,11 +228,6 @@ namespace TorbeRo.Client.IO
 			return Settings;
 		}
 
-		public override ObjectType Type()
-		{
-			return ObjectType.Folder;
-		}
-
 		public abstract bool Exists();
 		public abstract ICloudClientFolder GetParent();
 		public abstract ICloudClientFolder CreateFolder(string name);
@@ -271,9 +247,10 @@ namespace TorbeRo.Client.IO
 		{
 			get
 			{
-				if (m_items == null)
-					m_items = LoadItems().ToList();
-				return m_items;
+				List<CloudClientItem> items = m_items;
+				if (items == null)
+					m_items = items = LoadItems().ToList();
+				return items;
 			}
 		}
 
@@ -284,7 +261,7 @@ namespace TorbeRo.Client.IO
 
 		public void ClearSubItems()
 		{
-			m_items = null;
+			ClearItems();
 		}
 
 		public CloudFolder[] GetSubFolders(string mask)

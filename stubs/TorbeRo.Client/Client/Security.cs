@@ -101,14 +101,12 @@ namespace TorbeRo.Client.Security
 
 namespace TorbeRo.Client.Security.Commands
 {
-	// Applies each item's access list to everything under it (the GrantPermission operation's argument).
+	// The GrantPermission operation's argument: the operation's commands apply each item's access list to everything
+	// under it.
 	public class CloudACLProcessor
 	{
 		public CloudACLProcessor(List<CloudItem> items)
 		{
-			Items = items;
 		}
-
-		public List<CloudItem> Items { get; private set; }
 	}
 }

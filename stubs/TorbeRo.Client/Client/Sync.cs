@@ -270,8 +270,6 @@ namespace TorbeRo.Client
 			{
 				case Command.CommandQueue.QueueItemStatus.Completed: return QueueItemStatus.Completed;
 				case Command.CommandQueue.QueueItemStatus.Error: return QueueItemStatus.Error;
-				case Command.CommandQueue.QueueItemStatus.Canceled: return QueueItemStatus.Canceled;
-				case Command.CommandQueue.QueueItemStatus.Waiting: return QueueItemStatus.Waiting;
 				default: return QueueItemStatus.Running;
 			}
 		}

@@ -42,16 +42,11 @@ namespace TorbeRo.S3Client.Glacier
 
 	public class GlacierInstance : CloudInstance
 	{
-		private static readonly Dictionary<BucketLocation, string> s_regionNames = new Dictionary<BucketLocation, string>
-		{
-			{ BucketLocation.US, "us-east-1" },
-			{ BucketLocation.EU, "eu-west-1" }
-		};
-
 		public GlacierInstance(GlacierSettings settings)
 			: base(settings)
 		{
-			Regions = s_regionNames.ToDictionary(r => new GlacierRegion(r.Key), r => new CloudRegion(r.Value, r.Value));
+			Regions = Enum.GetValues<BucketLocation>().Select(l => (Location: l, Id: CloudRegion.RegionOf(l.ToString())))
+				.ToDictionary(r => new GlacierRegion(r.Location), r => new CloudRegion(r.Id, r.Id));
 			Account = new GlacierAccount(new GlacierClient(settings), settings.AWSKey, Regions.Values.Select(r => r.Id).ToArray());
 		}
 
@@ -243,7 +238,7 @@ namespace TorbeRo.S3Client.Glacier.Vaults
 
 		public override DateTime LastModified()
 		{
-			return Info.GetProperty("CreationDate").GetDateTime();
+			return Info.GetProperty("CreationDate").GetDateTime().ToLocalTime();
 		}
 
 		public override bool Exists()
@@ -383,7 +378,7 @@ namespace TorbeRo.S3Client.Glacier.Archives
 
 		public override DateTime LastModified()
 		{
-			return m_info.GetProperty("CreationDate").GetDateTime();
+			return m_info.GetProperty("CreationDate").GetDateTime().ToLocalTime();
 		}
 
 		public override void Delete()

@@ -25,7 +25,7 @@ namespace TorbeRo.S3Client.Glacier
 		public GlacierClient(GlacierSettings settings)
 		{
 			m_settings = settings;
-			m_http = new HttpClient(ConfigHelper.CreateHandler());
+			m_http = new HttpClient(ConfigHelper.CreateHandler()) { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
 		}
 
 		public GlacierSettings Settings

@@ -36,6 +36,12 @@ namespace TorbeRo.S3Client
 
 		public string Id { get; private set; }
 		public string Name { get; private set; }
+
+		// "US" and "EU" are the old names of us-east-1 and eu-west-1; region names are taken as they are.
+		internal static string RegionOf(string location)
+		{
+			return location == "US" ? "us-east-1" : location == "EU" ? "eu-west-1" : location;
+		}
 	}
 
 	// A connection to an S3 service: its client, its buckets and the bucket location new buckets get.
@@ -56,10 +62,9 @@ namespace TorbeRo.S3Client
 		internal IAmazonS3 Client { get; private set; }
 		internal S3Settings S3Settings { get; private set; }
 
-		// "US" and "EU" are the old names of us-east-1 and eu-west-1; region names are taken as they are.
 		public void SetBucketLocation(string location)
 		{
-			m_location = new CloudRegion(location, location == "US" ? "us-east-1" : location == "EU" ? "eu-west-1" : location);
+			m_location = new CloudRegion(location, CloudRegion.RegionOf(location));
 		}
 
 		public CloudRegion GetBucketLocation()
@@ -147,10 +152,9 @@ namespace TorbeRo.Client.IO
 namespace TorbeRo.Client
 {
 	// An S3 "folder": the keys under a prefix, with "/" as the delimiter; the bucket itself has the prefix "".
-	public partial class S3Folder : BucketFolder
+	public class S3Folder : BucketFolder, IS3Item
 	{
 		private readonly DateTime m_created;
-		private CloudClientACL m_acl;
 
 		internal S3Folder(S3Instance instance, string bucket, string prefix, DateTime created)
 			: base(instance.Settings)
@@ -161,10 +165,10 @@ namespace TorbeRo.Client
 			m_created = created;
 		}
 
-		internal S3Instance Instance { get; private set; }
-		internal string BucketName { get; private set; }
+		public S3Instance Instance { get; private set; }
+		public string BucketName { get; private set; }
 		// The key prefix: "" for the bucket itself, "dir/" for a folder.
-		internal string Key { get; private set; }
+		public string Key { get; private set; }
 
 		private bool IsRoot
 		{
@@ -200,15 +204,7 @@ namespace TorbeRo.Client
 		{
 			if (!IsRoot)
 				return S3Calls.List(Instance, BucketName, Key, null).Any(r => r.KeyCount > 0);
-			try
-			{
-				S3Calls.Call(Instance.Client.HeadBucketAsync(new HeadBucketRequest { BucketName = BucketName }));
-				return true;
-			}
-			catch (AmazonS3Exception ex) when (ex.StatusCode == System.Net.HttpStatusCode.NotFound)
-			{
-				return false;
-			}
+			return S3Calls.IfExists(() => S3Calls.Call(Instance.Client.HeadBucketAsync(new HeadBucketRequest { BucketName = BucketName }))) != null;
 		}
 
 		// Every object under the prefix; the bucket itself too when this is its root.
@@ -251,16 +247,24 @@ namespace TorbeRo.Client
 			return S3Calls.List(Instance, BucketName, Key, null).SelectMany(p => p.S3Objects.OrEmpty()).Select(o => new CloudBlob(Instance, BucketName, o)).ToList();
 		}
 
-		// Uploads source as "prefix/name", or copies it on the server when it is an object of the same service.
+		// Uploads source as "prefix/name", or copies it on the server when it is an object of the same service. As
+		// Set-CloudOption asks, an object written over keeps its headers or its grants, and a server-side copy takes the
+		// source's grants.
 		internal override void PutFile(string name, Client.IO.CloudFile source, CopyMoveOptions options)
 		{
 			S3SpecificArguments s3 = options == null ? null : options.SpecificArguments as S3SpecificArguments;
 			SseCustomerKey destinationKey = s3 == null ? null : s3.DestinationSseCustomerKey;
+			CopyMoveOptions keep = GlobalOptions.Instance.CopyMoveOptions;
+			GetObjectMetadataResponse existing = keep.KeepExistingHeaders ? S3Calls.IfExists(() => S3Calls.Head(Instance, BucketName, Key + name, destinationKey)) : null;
+			CloudClientACL grants = keep.DoNotChangePermissionsForExisting ? S3Calls.IfExists(() => S3Calls.LoadAcl(Instance, BucketName, Key + name)) : null;
 			CloudBlob blob = source as CloudBlob;
 			if (blob != null && blob.Instance.SameService(Instance))
-				S3Calls.CopyObject(blob, BucketName, Key + name, options == null ? null : options.SourceSseCustomerKey, destinationKey, r => S3Calls.Apply(r, options == null ? null : options.Headers, s3));
+				S3Calls.CopyObject(blob, BucketName, Key + name, options == null ? null : options.SourceSseCustomerKey, destinationKey, keep.KeepExistingPemissionsOnCloudCopy, existing,
+					r => S3Calls.Apply(r, options == null ? null : options.Headers, s3));
 			else
-				S3Calls.Upload(this, Key + name, name, source, options == null ? null : options.SourceSseCustomerKey, options == null ? null : options.Headers, s3);
+				S3Calls.Upload(this, Key + name, name, source, options == null ? null : options.SourceSseCustomerKey, existing, options == null ? null : options.Headers, s3);
+			if (grants != null)
+				grants.Save();
 			ClearItems();
 		}
 
@@ -270,14 +274,9 @@ namespace TorbeRo.Client
 			string parent = ((S3Folder)GetParent()).Key;
 			foreach (CloudBlob blob in AllObjects())
 			{
-				S3Calls.CopyObject(blob, BucketName, parent + newName + "/" + blob.Key.Substring(Key.Length), sourceKey, sourceKey, null);
+				S3Calls.CopyObject(blob, BucketName, parent + newName + "/" + blob.Key.Substring(Key.Length), sourceKey, sourceKey, true, null, null);
 				blob.Delete();
 			}
-		}
-
-		public override CloudClientACL GetPermissions()
-		{
-			return m_acl ?? (m_acl = S3Calls.LoadAcl(Instance, BucketName, Key));
 		}
 	}
 }
@@ -285,10 +284,9 @@ namespace TorbeRo.Client
 namespace TorbeRo.S3Client.S3
 {
 	// The S3 file: an object as the listing gave it.
-	public partial class CloudBlob : Client.IO.CloudFile, ICloudClientFileS3
+	public class CloudBlob : Client.IO.CloudFile, ICloudClientFileS3, IS3Item
 	{
 		private readonly S3Object m_object;
-		private CloudClientACL m_acl;
 
 		internal CloudBlob(S3Instance instance, string bucket, S3Object obj)
 			: base(instance.Settings)
@@ -298,10 +296,10 @@ namespace TorbeRo.S3Client.S3
 			m_object = obj;
 		}
 
-		internal S3Instance Instance { get; private set; }
-		internal string BucketName { get; private set; }
+		public S3Instance Instance { get; private set; }
+		public string BucketName { get; private set; }
 
-		internal string Key
+		public string Key
 		{
 			get { return m_object.Key; }
 		}
@@ -343,17 +341,13 @@ namespace TorbeRo.S3Client.S3
 		internal override Stream OpenRead(SseCustomerKey sourceKey)
 		{
 			GetObjectRequest request = new GetObjectRequest { BucketName = BucketName, Key = Key };
-			if (sourceKey != null)
-			{
-				request.ServerSideEncryptionCustomerMethod = ServerSideEncryptionCustomerMethod.AES256;
-				request.ServerSideEncryptionCustomerProvidedKey = sourceKey.Base64;
-			}
+			S3Calls.CustomerKey(sourceKey, (method, base64) => { request.ServerSideEncryptionCustomerMethod = method; request.ServerSideEncryptionCustomerProvidedKey = base64; });
 			return S3Calls.Call(Instance.Client.GetObjectAsync(request)).ResponseStream;
 		}
 
 		internal override void Rename(string newName, SseCustomerKey sourceKey)
 		{
-			S3Calls.CopyObject(this, BucketName, Key.Substring(0, Key.Length - Name().Length) + newName, sourceKey, sourceKey, null);
+			S3Calls.CopyObject(this, BucketName, Key.Substring(0, Key.Length - Name().Length) + newName, sourceKey, sourceKey, true, null, null);
 			Delete();
 		}
 
@@ -361,11 +355,6 @@ namespace TorbeRo.S3Client.S3
 		public void LoadHeaders()
 		{
 			Headers = S3Calls.ReadHeaders(S3Calls.Head(Instance, BucketName, Key, DestinationSseCustomerKey));
-		}
-
-		public override CloudClientACL GetPermissions()
-		{
-			return m_acl ?? (m_acl = S3Calls.LoadAcl(Instance, BucketName, Key));
 		}
 	}
 
@@ -409,16 +398,16 @@ namespace TorbeRo.S3Client.S3
 			{
 				case CommandType.SetHeaders:
 					MfuSetHeaders set = (MfuSetHeaders)args.Argument;
-					return new S3ObjectCommand(args.CommandType, item, b => S3Calls.CopyObject(b, b.BucketName, b.Key, set.SseOptions.SourceKey, set.SseOptions.DestinationKey,
+					return new S3ObjectCommand(args.CommandType, item, b => S3Calls.CopyObject(b, b.BucketName, b.Key, set.SseOptions.SourceKey, set.SseOptions.DestinationKey, true, null,
 						r => S3Calls.Apply(r, set.Headers, null)));
 				case CommandType.CommandTypeSetObjectStorageClass:
 					UpdateStorageClassCommandArgs storage = (UpdateStorageClassCommandArgs)args.Argument;
 					return new S3ObjectCommand(args.CommandType, item, b => S3Calls.CopyObject(b, b.BucketName, b.Key, storage.CommandCommonArgs.SourceSseCustomerKey,
-						storage.CommandCommonArgs.DestinationSseCustomerKey, r => r.StorageClass = S3Calls.ToS3(storage.StorageClass)));
+						storage.CommandCommonArgs.DestinationSseCustomerKey, true, null, r => r.StorageClass = S3Calls.ToS3(storage.StorageClass)));
 				case CommandType.CommandTypeSetObjectServerSideEncryption:
 					UpdateServerSideEncryptionCommandArgs sseArgs = (UpdateServerSideEncryptionCommandArgs)args.Argument;
 					SseCustomerKey destinationKey = sseArgs.CommandCommonArgs.DestinationSseCustomerKey;
-					return new S3ObjectCommand(args.CommandType, item, b => S3Calls.CopyObject(b, b.BucketName, b.Key, sseArgs.CommandCommonArgs.SourceSseCustomerKey, destinationKey,
+					return new S3ObjectCommand(args.CommandType, item, b => S3Calls.CopyObject(b, b.BucketName, b.Key, sseArgs.CommandCommonArgs.SourceSseCustomerKey, destinationKey, true, null,
 						r => r.ServerSideEncryptionMethod = sseArgs.ServerSideEncryption == ServerSideEncryption.AES256 && destinationKey == null ? ServerSideEncryptionMethod.AES256 : null));
 				case CommandType.GrantPermission:
 					// The item's own list, as the cmdlet changed it, goes to every object under it; a bucket's own list

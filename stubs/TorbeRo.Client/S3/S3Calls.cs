@@ -28,15 +28,16 @@ namespace TorbeRo.S3Client.S3
 			{ StorageClass.Glacier, S3StorageClass.Glacier }
 		};
 
-		// The client for the settings: endpoint, request style, retries; the proxy and certificate check are the HTTP
-		// factory's. AWSSDK.S3 4 signs with Signature Version 4 only, so SignatureVersion 2 has no knob.
+		// The client for the settings: endpoint, request style; the proxy and certificate check are the HTTP factory's.
+		// The queue retries a failed command, so the client does not. AWSSDK.S3 4 signs with Signature Version 4 only,
+		// so SignatureVersion 2 has no knob.
 		public static IAmazonS3 CreateClient(S3Settings settings)
 		{
 			AmazonS3Config config = new AmazonS3Config
 			{
 				ServiceURL = (settings.UseSSL ? "https://" : "http://") + (string.IsNullOrEmpty(settings.ServicePoint) ? "s3.amazonaws.com" : settings.ServicePoint),
 				ForcePathStyle = settings.RequestStyle == RequestStyle.Path,
-				MaxErrorRetry = GlobalOptions.Instance.GeneralOptions.RetryAttempts,
+				MaxErrorRetry = 0,
 				HttpClientFactory = new HttpFactory()
 			};
 			return new AmazonS3Client(settings.AWSKey, settings.AWSSecret, config);
@@ -45,6 +46,26 @@ namespace TorbeRo.S3Client.S3
 		public static T Call<T>(Task<T> task)
 		{
 			return task.GetAwaiter().GetResult();
+		}
+
+		// What read gives, or null when there is no such object or bucket.
+		public static T IfExists<T>(Func<T> read) where T : class
+		{
+			try
+			{
+				return read();
+			}
+			catch (AmazonS3Exception ex) when (ex.StatusCode == System.Net.HttpStatusCode.NotFound)
+			{
+				return null;
+			}
+		}
+
+		// Sets the SSE-C method and key through set, when there is a key.
+		public static void CustomerKey(SseCustomerKey key, Action<ServerSideEncryptionCustomerMethod, string> set)
+		{
+			if (key != null)
+				set(ServerSideEncryptionCustomerMethod.AES256, key.Base64);
 		}
 
 		public static IEnumerable<T> OrEmpty<T>(this IEnumerable<T> list)
@@ -69,11 +90,7 @@ namespace TorbeRo.S3Client.S3
 		public static GetObjectMetadataResponse Head(S3Instance instance, string bucket, string key, SseCustomerKey sseKey)
 		{
 			GetObjectMetadataRequest request = new GetObjectMetadataRequest { BucketName = bucket, Key = key };
-			if (sseKey != null)
-			{
-				request.ServerSideEncryptionCustomerMethod = ServerSideEncryptionCustomerMethod.AES256;
-				request.ServerSideEncryptionCustomerProvidedKey = sseKey.Base64;
-			}
+			CustomerKey(sseKey, (method, base64) => { request.ServerSideEncryptionCustomerMethod = method; request.ServerSideEncryptionCustomerProvidedKey = base64; });
 			return Call(instance.Client.GetObjectMetadataAsync(request));
 		}
 
@@ -100,10 +117,13 @@ namespace TorbeRo.S3Client.S3
 		}
 
 		// Copies source to bucket/key on the server keeping its headers, metadata, storage class and encryption (an
-		// SSE-C object is read with sourceKey; the copy is written with destinationKey); change then alters the copy.
-		public static void CopyObject(CloudBlob source, string bucket, string key, SseCustomerKey sourceKey, SseCustomerKey destinationKey, Action<CopyObjectRequest> change)
+		// SSE-C object is read with sourceKey; the copy is written with destinationKey), and its grants when keepGrants is
+		// set; the headers and metadata are those of kept instead, when given. change then alters the copy.
+		public static void CopyObject(CloudBlob source, string bucket, string key, SseCustomerKey sourceKey, SseCustomerKey destinationKey, bool keepGrants,
+			GetObjectMetadataResponse kept, Action<CopyObjectRequest> change)
 		{
 			GetObjectMetadataResponse head = Head(source.Instance, source.BucketName, source.Key, sourceKey);
+			CloudClientACL grants = keepGrants ? LoadAcl(source.Instance, source.BucketName, source.Key) : null;
 			CopyObjectRequest request = new CopyObjectRequest
 			{
 				SourceBucket = source.BucketName,
@@ -115,28 +135,30 @@ namespace TorbeRo.S3Client.S3
 				ServerSideEncryptionMethod = destinationKey == null ? head.ServerSideEncryptionMethod : null,
 				WebsiteRedirectLocation = head.WebsiteRedirectLocation
 			};
-			foreach (string name in head.Headers.Keys.Where(n => !string.Equals(n, "Content-Length", StringComparison.OrdinalIgnoreCase)))
-				request.Headers[name] = head.Headers[name];
-			foreach (string name in head.Metadata.Keys)
-				request.Metadata[name] = head.Metadata[name];
-			if (sourceKey != null)
-			{
-				request.CopySourceServerSideEncryptionCustomerMethod = ServerSideEncryptionCustomerMethod.AES256;
-				request.CopySourceServerSideEncryptionCustomerProvidedKey = sourceKey.Base64;
-			}
-			if (destinationKey != null)
-			{
-				request.ServerSideEncryptionCustomerMethod = ServerSideEncryptionCustomerMethod.AES256;
-				request.ServerSideEncryptionCustomerProvidedKey = destinationKey.Base64;
-			}
+			KeepHeaders(kept ?? head, request.Headers, request.Metadata);
+			CustomerKey(sourceKey, (method, base64) => { request.CopySourceServerSideEncryptionCustomerMethod = method; request.CopySourceServerSideEncryptionCustomerProvidedKey = base64; });
+			CustomerKey(destinationKey, (method, base64) => { request.ServerSideEncryptionCustomerMethod = method; request.ServerSideEncryptionCustomerProvidedKey = base64; });
 			if (change != null)
 				change(request);
 			Call(source.Instance.Client.CopyObjectAsync(request));
+			if (grants != null)
+				SaveAcl(source.Instance, bucket, key, grants);
 		}
 
-		// Uploads source's bytes as folder's key (Content-Type by the name's extension unless the headers give one); in
-		// parts of ChunkSizeKB when chunks are on and the file is larger.
-		public static void Upload(S3Folder folder, string key, string name, Client.IO.CloudFile source, SseCustomerKey sourceKey, HttpFileHeaders headers, S3SpecificArguments s3)
+		// The headers (but Content-Length) and metadata of head, onto a request.
+		private static void KeepHeaders(GetObjectMetadataResponse head, HeadersCollection headers, MetadataCollection metadata)
+		{
+			foreach (string name in head.Headers.Keys.Where(n => !string.Equals(n, "Content-Length", StringComparison.OrdinalIgnoreCase)))
+				headers[name] = head.Headers[name];
+			foreach (string name in head.Metadata.Keys)
+				metadata[name] = head.Metadata[name];
+		}
+
+		// Uploads source's bytes as folder's key (Content-Type by the name's extension unless kept, the head of an object
+		// whose headers and metadata to keep, or the headers give one); in parts of ChunkSizeKB when chunks are on and
+		// the file is larger.
+		public static void Upload(S3Folder folder, string key, string name, Client.IO.CloudFile source, SseCustomerKey sourceKey, GetObjectMetadataResponse kept,
+			HttpFileHeaders headers, S3SpecificArguments s3)
 		{
 			AdvancedOptions advanced = GlobalOptions.Instance.AdvancedOptions;
 			long partSize = advanced.ChunkSizeKB * 1024;
@@ -145,16 +167,15 @@ namespace TorbeRo.S3Client.S3
 			{
 				TransferUtilityUploadRequest request = new TransferUtilityUploadRequest { BucketName = folder.BucketName, Key = key, InputStream = input, PartSize = partSize, AutoCloseStream = false };
 				request.Headers.ContentType = Client.Settings.MimeContentTypeProvider.GetContentType(name);
+				if (kept != null)
+					KeepHeaders(kept, request.Headers, request.Metadata);
 				S3StorageClass storageClass = null;
 				ServerSideEncryptionMethod sse = null;
 				Apply(headers, s3, request.Headers, request.Metadata, ref storageClass, ref sse);
 				request.StorageClass = storageClass;
 				request.ServerSideEncryptionMethod = sse;
-				if (s3 != null && s3.DestinationSseCustomerKey != null)
-				{
-					request.ServerSideEncryptionCustomerMethod = ServerSideEncryptionCustomerMethod.AES256;
-					request.ServerSideEncryptionCustomerProvidedKey = s3.DestinationSseCustomerKey.Base64;
-				}
+				CustomerKey(s3 == null ? null : s3.DestinationSseCustomerKey,
+					(method, base64) => { request.ServerSideEncryptionCustomerMethod = method; request.ServerSideEncryptionCustomerProvidedKey = base64; });
 				transfer.UploadAsync(request).GetAwaiter().GetResult();
 			}
 		}
@@ -224,23 +245,12 @@ namespace TorbeRo.S3Client.S3
 		// shown by the owner's display name when it is the owner.
 		public static CloudClientACL LoadAcl(S3Instance instance, string bucket, string key)
 		{
-			List<S3Grant> grants;
-			Owner owner;
-			if (key.Length == 0)
-			{
-				GetBucketAclResponse response = Call(instance.Client.GetBucketAclAsync(new GetBucketAclRequest { BucketName = bucket }));
-				grants = response.Grants;
-				owner = response.Owner;
-			}
-			else
-			{
-				GetObjectAclResponse response = Call(instance.Client.GetObjectAclAsync(new GetObjectAclRequest { BucketName = bucket, Key = key }));
-				grants = response.Grants;
-				owner = response.Owner;
-			}
+			GetBucketAclResponse bucketAcl = key.Length == 0 ? Call(instance.Client.GetBucketAclAsync(new GetBucketAclRequest { BucketName = bucket })) : null;
+			GetObjectAclResponse objectAcl = bucketAcl == null ? Call(instance.Client.GetObjectAclAsync(new GetObjectAclRequest { BucketName = bucket, Key = key })) : null;
+			Owner owner = bucketAcl != null ? bucketAcl.Owner : objectAcl.Owner;
 
 			List<CloudClientACE> aces = new List<CloudClientACE>();
-			foreach (S3Grant grant in grants.OrEmpty())
+			foreach (S3Grant grant in (bucketAcl != null ? bucketAcl.Grants : objectAcl.Grants).OrEmpty())
 			{
 				S3Grantee grantee = grant.Grantee;
 				string name = grantee.DisplayName ?? grantee.EmailAddress ?? grantee.URI
@@ -265,24 +275,21 @@ namespace TorbeRo.S3Client.S3
 		// grantee is a group by its URI, a user by canonical id, or else by e-mail.
 		public static void SaveAcl(S3Instance instance, string bucket, string key, CloudClientACL acl)
 		{
-			Func<Func<CloudClientACE, bool>, string> grantees = has =>
+			// The grantees of full control, read, write, read ACP and write ACP.
+			string[] grantees = new Func<CloudClientACE, bool>[] { a => a.FullControl, a => a.Read, a => a.Write, a => a.ReadACP, a => a.WriteACP }.Select(has =>
 			{
 				string list = string.Join(", ", acl.Where(has).Select(a => a.Principal.IsGroup || a.UserName.Contains("://") ? "uri=\"" + a.UserName + "\""
 					: a.Principal.Id != null ? "id=\"" + a.Principal.Id + "\"" : "emailAddress=\"" + a.UserName + "\""));
 				return list.Length == 0 ? null : list;
-			};
+			}).ToArray();
 			if (key.Length == 0)
 				Call(instance.Client.PutBucketAclAsync(new PutBucketAclRequest
-				{
-					BucketName = bucket, GrantFullControl = grantees(a => a.FullControl), GrantRead = grantees(a => a.Read), GrantWrite = grantees(a => a.Write),
-					GrantReadACP = grantees(a => a.ReadACP), GrantWriteACP = grantees(a => a.WriteACP)
-				}));
+					{ BucketName = bucket, GrantFullControl = grantees[0], GrantRead = grantees[1],
+						GrantWrite = grantees[2], GrantReadACP = grantees[3], GrantWriteACP = grantees[4] }));
 			else
 				Call(instance.Client.PutObjectAclAsync(new PutObjectAclRequest
-				{
-					BucketName = bucket, Key = key, GrantFullControl = grantees(a => a.FullControl), GrantRead = grantees(a => a.Read), GrantWrite = grantees(a => a.Write),
-					GrantReadACP = grantees(a => a.ReadACP), GrantWriteACP = grantees(a => a.WriteACP)
-				}));
+					{ BucketName = bucket, Key = key, GrantFullControl = grantees[0], GrantRead = grantees[1],
+						GrantWrite = grantees[2], GrantReadACP = grantees[3], GrantWriteACP = grantees[4] }));
 		}
 
 		// The HTTP client with the saved proxy and the certificate check of ConfigHelper.

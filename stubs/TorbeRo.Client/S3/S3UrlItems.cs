@@ -1,57 +1,64 @@
-// Stand-in for the maker's S3 client library (see README.md): the URLs of S3 folders and files, built by S3Urls.
+// Stand-in for the maker's S3 client library (see README.md): what S3 folders and files share, their bucket and key,
+// and the URLs (built by S3Urls) and access list that these give.
 using System;
 using TorbeRo.Client.IO;
 using TorbeRo.Client.Options;
+using TorbeRo.Client.Security;
+using TorbeRo.S3Client;
 using TorbeRo.S3Client.S3;
 
-namespace TorbeRo.Client
+namespace TorbeRo.S3Client.S3
 {
-	public partial class S3Folder : IWebItem, CloudHtml
+	internal interface IS3Item : IWebItem, CloudHtml
 	{
-		public string GetUrl(UrlType type, string cname, DateTime? expire, bool torrent, bool chilpIt)
+		S3Instance Instance { get; }
+		string BucketName { get; }
+		// The object's key; a folder's key prefix ("" for the bucket itself).
+		string Key { get; }
+
+		string IWebItem.GetUrl(UrlType type, string cname, DateTime? expire, bool torrent, bool chilpIt)
 		{
-			return GetUrl(type, cname, expire, torrent, chilpIt, null);
+			return ((CloudClientItem)this).GetUrl(type, cname, expire, torrent, chilpIt, null);
 		}
 
-		public override string GetUrl(UrlType type, string cname, DateTime? expire, bool torrent, bool chilpIt, PolicySettings policy)
-		{
-			return S3Urls.GetUrl(Instance.S3Settings, Instance.Client, BucketName, Key, type, cname, expire, torrent, chilpIt, policy);
-		}
-
-		public string GetHtml(string template, string cname, DateTime? expire, PolicySettings policy)
+		string CloudHtml.GetHtml(string template, string cname, DateTime? expire, PolicySettings policy)
 		{
 			return S3Urls.GetHtml(Instance.S3Settings, Instance.Client, BucketName, Key, template, cname, expire, policy);
-		}
-
-		public override object Affect
-		{
-			get { return S3Urls.GetDomainPolicy(BucketName); }
 		}
 	}
 }
 
-namespace TorbeRo.S3Client.S3
+namespace TorbeRo.Client.IO
 {
-	public partial class CloudBlob : IWebItem, CloudHtml
+	// URLs and access lists are given for S3 items only.
+	public abstract partial class CloudClientItem
 	{
-		public string GetUrl(UrlType type, string cname, DateTime? expire, bool torrent, bool chilpIt)
+		private CloudClientACL m_acl;
+
+		public object Affect
 		{
-			return GetUrl(type, cname, expire, torrent, chilpIt, null);
+			get { return this is IS3Item ? S3Urls.GetDomainPolicy(((IS3Item)this).BucketName) : null; }
 		}
 
-		public override string GetUrl(UrlType type, string cname, DateTime? expire, bool torrent, bool chilpIt, PolicySettings policy)
+		// The same list each call.
+		public CloudClientACL GetPermissions()
 		{
-			return S3Urls.GetUrl(Instance.S3Settings, Instance.Client, BucketName, Key, type, cname, expire, torrent, chilpIt, policy);
+			IS3Item s3 = S3Item("Permissions are kept");
+			return m_acl ?? (m_acl = S3Calls.LoadAcl(s3.Instance, s3.BucketName, s3.Key));
 		}
 
-		public string GetHtml(string template, string cname, DateTime? expire, PolicySettings policy)
+		public string GetUrl(UrlType type, string cname, DateTime? expire, bool torrent, bool chilpIt, PolicySettings policy)
 		{
-			return S3Urls.GetHtml(Instance.S3Settings, Instance.Client, BucketName, Key, template, cname, expire, policy);
+			IS3Item s3 = S3Item("URLs are given");
+			return S3Urls.GetUrl(s3.Instance.S3Settings, s3.Instance.Client, s3.BucketName, s3.Key, type, cname, expire, torrent, chilpIt, policy);
 		}
 
-		public override object Affect
+		private IS3Item S3Item(string what)
 		{
-			get { return S3Urls.GetDomainPolicy(BucketName); }
+			IS3Item s3 = this as IS3Item;
+			if (s3 == null)
+				throw new NotSupportedException(what + " for S3 items only.");
+			return s3;
 		}
 	}
 }
