@@ -82,7 +82,7 @@ public class S3Tests(PowerShellFixture ps)
 	[Fact]
 	public void ProxyAndIgnoreSslValidationReachTheRequests()
 	{
-		string proxied = FirstRequestLine(false, port => $"Set-CloudOption -ProxyAddress 127.0.0.1 -ProxyPort {port}; " +
+		string proxied = FirstRequestLine(false, port => $"Set-CloudOption -ProxyAuto; Set-CloudOption -ProxyAddress 127.0.0.1 -ProxyPort {port}; " +
 			$"Get-CloudS3Connection k s -Endpoint 127.0.0.1:{ps.Port} -UseSSL:$false | Get-CloudRootFolder; [TorbeRo.Client.GlobalOptions]::Instance.Proxy.IsAutoProxy = $false");
 		Assert.Equal($"GET http://127.0.0.1:{ps.Port}/ HTTP/1.1", proxied);
 		Assert.Equal("GET / HTTP/1.1", FirstRequestLine(true, port => $"Get-CloudS3Connection k s -Endpoint 127.0.0.1:{port} -IgnoreSSLValidation | Get-CloudRootFolder"));

@@ -28,6 +28,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
             else if (!string.IsNullOrEmpty(proxyAddress))
             {                
                 GlobalOptions.Instance.Proxy.IsAutoProxy = true;
+                GlobalOptions.Instance.Proxy.UseAutoProxyScript = false;
                 GlobalOptions.Instance.Proxy.ProxyServerAddress = proxyAddress;
                 GlobalOptions.Instance.Proxy.ProxyServerPort = proxyPort;
                 if (!string.IsNullOrEmpty(ProxyUser))
