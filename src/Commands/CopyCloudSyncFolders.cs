@@ -111,13 +111,13 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
 
             var settings = new SyncSettings
                                 {
-                                    Direction = ((SwitchParameter) Bidirectional).ToBool() ? CompareDirection.Bidi : CompareDirection.Sync,
+                                    Direction = Bidirectional.ToBool() ? CompareDirection.Bidi : CompareDirection.Sync,
                                     FolderLeft = Folder.Folder,
                                     FolderRight = destination.Folder,
-                                    UseMD5 = ((SwitchParameter) CompareByContent).ToBool(),
-                                    IncludeSubfolders = ((SwitchParameter) IncludeSubfolders).ToBool(),
-                                    DeleteOnTarget = ((SwitchParameter) DeleteOnTarget).ToBool(),
-                                    QuickSync = ((SwitchParameter) MissingOnly).ToBool(),
+                                    UseMD5 = CompareByContent.ToBool(),
+                                    IncludeSubfolders = IncludeSubfolders.ToBool(),
+                                    DeleteOnTarget = DeleteOnTarget.ToBool(),
+                                    QuickSync = MissingOnly.ToBool(),
                                     Headers = GetHeaders(),
                                     Filter = GetFilter()
                                 };
@@ -229,7 +229,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
 
         protected HttpFileHeaders GetHeaders()
         {
-            if (StorageClass == null && !(bool)UseServerSideEncryption) {
+            if (StorageClass == null && !UseServerSideEncryption) {
                 return null;
             }
 
@@ -242,9 +242,9 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
                 headers.Add(name, new HttpFileHeader(name, storageClass.ToString(), false));
             }
 
-            if ((bool)UseServerSideEncryption)
+            if (UseServerSideEncryption)
             {
-                if (((CloudFolder) Destination).Folder.ConnectionSettings is S3Settings)
+                if (Destination.Folder.ConnectionSettings is S3Settings)
                 {
                     headers[HttpFileHeader.Key.ServerSideEncryption] = new HttpFileHeader(HttpFileHeader.Key.ServerSideEncryption, HttpFileHeader.AwsEncryptionDefault, false);
                 } else

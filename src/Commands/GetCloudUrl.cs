@@ -161,7 +161,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
             {
                 return false;
             }
-            return ((SwitchParameter)Bitorrent).ToBool();
+            return Bitorrent.ToBool();
         }
 
         private bool GetChilpIt()
@@ -171,7 +171,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
                 return false;
             }
 
-            return ((SwitchParameter)ChilpIt).ToBool();
+            return ChilpIt.ToBool();
         }
 
         private TorbeRo.Client.Options.PolicySettings GetPolicy()

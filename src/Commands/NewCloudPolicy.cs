@@ -31,7 +31,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
         {
             var p = new CloudPolicy(PrivateKey, KeyPairId);
 
-            if (((SwitchParameter) IsCanned).ToBool())
+            if (IsCanned.ToBool())
             {
                 p.IsCanned = true;
             } else

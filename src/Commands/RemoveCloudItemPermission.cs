@@ -38,7 +38,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
                     if (ace == null)
                     {
                         string mess = string.Format(Resources.messageACENotExists, UserName);
-                        WriteError(new ErrorRecord(new Exception(mess), mess, ErrorCategory.ObjectNotFound, ((object)UserName)));
+                        WriteError(new ErrorRecord(new Exception(mess), mess, ErrorCategory.ObjectNotFound, UserName));
                         return;
                     }
 

@@ -20,14 +20,14 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
             if(cloudItems.Count!=1)
             {
                 string mess = string.Format(Resources.messageNotFound, Name);
-                WriteError(new ErrorRecord(new Exception(mess), mess, ErrorCategory.ObjectNotFound, ((object)Name)));
+                WriteError(new ErrorRecord(new Exception(mess), mess, ErrorCategory.ObjectNotFound, Name));
                 return;
             }
 
             List<ICloudItem> list = new List<ICloudItem>();
             list.Add(cloudItems[0]);
 
-            ClientCommandRename clientCommandRename = new ClientCommandRename(NewName, cloudItems[0].GetCloudFileSystemInfo() as ICloudFileSystemInfo);
+            ClientCommandRename clientCommandRename = new ClientCommandRename(NewName, cloudItems[0].GetCloudFileSystemInfo());
 
             CommandRenameObject commandRenameObject = new CommandRenameObject();
 
@@ -36,7 +36,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
 
             clientCommandRename.Data = commandRenameObject;
 
-            CommandMove commandMove = new CommandMove(list, TorbeRo.Client.Command.CommandType.Renaming, (object)clientCommandRename);
+            CommandMove commandMove = new CommandMove(list, TorbeRo.Client.Command.CommandType.Renaming, clientCommandRename);
 
             commandMove.SourceCloudFolder = Folder.Folder;
             commandMove.DestinationCloudFolder = Folder.Folder;
@@ -73,7 +73,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
         public string NewName { get; set; }
 
         [Parameter(HelpMessageBaseName = "TorbeRo.Explorer.PSSnapIn.HelpMessages", HelpMessageResourceId = "SourceSseCustomerKey", Mandatory = false)]
-        [Alias(new string[] { "SrcSseKey" })]
+        [Alias("SrcSseKey")]
         public byte[] SourceSseCustomerKey { get; set; }
     }
 }

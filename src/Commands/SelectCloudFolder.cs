@@ -79,7 +79,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
                                 return;
                             }
 
-                            WriteObject(new CloudFolder((ICloudClientFolder)folder.Folder.GetParent()));
+                            WriteObject(new CloudFolder(folder.Folder.GetParent()));
 
                             break;
                         }

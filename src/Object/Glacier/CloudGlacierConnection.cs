@@ -43,7 +43,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Object.Glacier
 			var locationType = (BucketLocation)Enum.Parse(typeof(BucketLocation), location);
 			var glacier = m_instance as GlacierInstance;
 			var endPoint = glacier.Regions[new GlacierRegion(locationType)];
-			var vault = ((GlacierAccount)glacier.Account).CreateVault(endPoint.Id, bucketName, null);
+			var vault = glacier.Account.CreateVault(endPoint.Id, bucketName, null);
 
 			return CreateCloudBucketObject(vault);
 		}
