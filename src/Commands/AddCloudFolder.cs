@@ -53,8 +53,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
 				SingleCommandEventArgs args = new SingleCommandEventArgs(null, CommandType.CreateFolder, Name);
 				args.AddSurceItem(folder.Folder);
 
-				RegularCommandFactory RegularFactory = new RegularCommandFactory();
-				foreach (BaseCommand command in RegularFactory.GenerateCommands(args))
+				foreach (BaseCommand command in new RegularCommandFactory().GenerateCommands(args))
 				{
 					command.Execute();
 					if (command.LastError != null)
@@ -68,14 +67,12 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
 				CloudItem[] folders = folder.Folder.GetCloudFolder(Name);
 				if (folders.Length == 1)
 				{
-					CloudFolder folder = new CloudFolder((Client.IO.ICloudClientFolder)folders[0]);
-					WriteObject(folder);
+					WriteObject(new CloudFolder((Client.IO.ICloudClientFolder)folders[0]));
 				}
 			}
 			else
 			{
-				CloudFolder folder = new CloudFolder(this.folder.Folder.CreateFolder(Name));
-				WriteObject(folder);
+				WriteObject(new CloudFolder(folder.Folder.CreateFolder(Name)));
 			}
 		}
 	}

@@ -12,8 +12,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
         /// </summary>
         protected override void ProcessRecord()
         {
-            var con = new CloudFilesystemConnection();
-            WriteObject(con);
+            WriteObject(new CloudFilesystemConnection());
         }
     }
 }

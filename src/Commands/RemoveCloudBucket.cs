@@ -15,13 +15,10 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
         {            
             if (CanContinue(Resources.questionRemoveBucket))
             {
-                CloudFolder cloudFolder;
-
                 switch (ParameterSetName)
                 {
                     case "DeleteByConnectionAndName":
-                        cloudFolder = Connection.GetBucket(Name);
-                        cloudFolder.Folder.Delete();
+                        Connection.GetBucket(Name).Folder.Delete();
                         break;
                     case "DeleteByBucketObject":
                         Bucket.Folder.Delete();

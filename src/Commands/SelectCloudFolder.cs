@@ -39,14 +39,11 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
                         {
                             var container = (BucketFolder)f.Folder;
 
-                            var b = false;
-
                             if (container.Bucket.Exists())
                             {
                                 WriteObject(f);
-                                b = true;
+                                break;
                             }
-                            if (b) break;
 
                             var message = string.Format(Resources.messageBucketNotExists, container.Bucket.Name());
                             WriteError(new ErrorRecord(new Exception(message), message,

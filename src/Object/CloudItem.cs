@@ -32,7 +32,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Object
             get
             {
                 var modifyDate = folder.LastModified();
-                return modifyDate.Equals(DateTime.MinValue) ? String.Empty : folder.LastModified().ToString();
+                return modifyDate.Equals(DateTime.MinValue) ? String.Empty : modifyDate.ToString();
             }
         }
 

@@ -53,8 +53,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands.Glacier
 		    List<ICloudFileSystemEntry> items = new List<ICloudFileSystemEntry>(); 
             items.Add(Vault.Vault);
 
-            var args = new CommandArgs(items, CommandType.CommandTypeInventory, null); 
-		    return args;
+		    return new CommandArgs(items, CommandType.CommandTypeInventory, null);
 		}
 
 		protected override ICommandFactory GetCommandFactory()
@@ -67,7 +66,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands.Glacier
         /// </summary>
 		protected override void OnBeforeRunning()
 		{
-			m_queue.QueueItemCompleted += new EventHandler<OperationEventArgs>(m_queue_QueueItemCompleted);
+			m_queue.QueueItemCompleted += m_queue_QueueItemCompleted;
 		}
 
         /// <summary>

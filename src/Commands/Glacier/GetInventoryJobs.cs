@@ -49,10 +49,9 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands.Glacier
 			{
 			    var list = Vault.Vault.GetJobs(S3Client.Glacier.Jobs.GlacierJobTypes.Inventory);
 
-			    foreach (var v in list)
+			    foreach (var job in list)
 			    {
-			        var job = new PSInventoryJob(Vault.Connection, v);
-			        WriteObject(job);
+			        WriteObject(new PSInventoryJob(Vault.Connection, job));
 			    }
 			}
             catch (Exception ex)

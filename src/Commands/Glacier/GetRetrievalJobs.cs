@@ -73,10 +73,9 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands.Glacier
 			{
 			    var list = Vault.Vault.GetJobs(S3Client.Glacier.Jobs.GlacierJobTypes.Retrieval);
 
-			    foreach (var v in list)
+			    foreach (var job in list)
 			    {
-			        var job = new PSRetrievaJob(Vault.Connection, v);
-			        WriteObject(job);
+			        WriteObject(new PSRetrievaJob(Vault.Connection, job));
 			    }
 			}
 			catch(Exception ex)

@@ -50,8 +50,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands.Glacier
             {
                 var job = Job.Job;
 
-                var newJob = job.NewFromExisting().GetJob(job.Id);
-				Job.Job = newJob;
+				Job.Job = job.NewFromExisting().GetJob(job.Id);
 
 			    WriteObject(Job);
 			} 
