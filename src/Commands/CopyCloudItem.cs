@@ -81,32 +81,32 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
             return result;
         }
 
-        public static TorbeRo.S3Client.S3.StorageClass StringToStorageClass(string ss)
+        public static TorbeRo.S3Client.S3.StorageClass StringToStorageClass(string storageClass)
         {
             TorbeRo.S3Client.S3.StorageClass result;
-            if (string.Equals(ss, "rrs", StringComparison.InvariantCultureIgnoreCase))
+            if (string.Equals(storageClass, "rrs", StringComparison.InvariantCultureIgnoreCase))
             {
                 result = TorbeRo.S3Client.S3.StorageClass.ReducedRedundancy;
             }
-            else if (string.Equals(ss, "glacier", StringComparison.InvariantCultureIgnoreCase))
+            else if (string.Equals(storageClass, "glacier", StringComparison.InvariantCultureIgnoreCase))
             {
                 result = TorbeRo.S3Client.S3.StorageClass.Glacier;
             }
-            else if (string.Equals(ss, "standard_ia", StringComparison.InvariantCultureIgnoreCase))
+            else if (string.Equals(storageClass, "standard_ia", StringComparison.InvariantCultureIgnoreCase))
             {
                 result = TorbeRo.S3Client.S3.StorageClass.Infrequent;
             }
-            else if (string.Equals(ss, "onezone_ia", StringComparison.InvariantCultureIgnoreCase))
+            else if (string.Equals(storageClass, "onezone_ia", StringComparison.InvariantCultureIgnoreCase))
             {
                 result = TorbeRo.S3Client.S3.StorageClass.OneZone;
             }
-            else if (string.Equals(ss, "standard", StringComparison.InvariantCultureIgnoreCase))
+            else if (string.Equals(storageClass, "standard", StringComparison.InvariantCultureIgnoreCase))
             {
                 result = TorbeRo.S3Client.S3.StorageClass.Standard;
             }
             else
             {
-                throw new Exception("Unexpected storage class: " + ss);
+                throw new Exception("Unexpected storage class: " + storageClass);
             }
 
             return result;

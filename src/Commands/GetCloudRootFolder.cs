@@ -15,9 +15,9 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
         /// </summary>
         protected override void ProcessRecord()
         {
-            foreach (var b in con.GetRootFolders())
+            foreach (var folder in con.GetRootFolders())
             {
-                WriteObject(b);
+                WriteObject(folder);
             }
         }
 

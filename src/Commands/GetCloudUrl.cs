@@ -104,10 +104,10 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
             {
                 if (DomainName.ToBool() && list[0] is CloudItem)
                 {
-                    var items = (list[0] as CloudItem).Affect as DomainPolicy;
-                    if (items != null && items.Has)
+                    var policy = (list[0] as CloudItem).Affect as DomainPolicy;
+                    if (policy != null && policy.Has)
                     {
-                        useName = ((DomainHeader)items.Header).Domain;
+                        useName = ((DomainHeader)policy.Header).Domain;
                     }
                 }
 

@@ -13,19 +13,19 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
 
         protected override void ProcessRecord()
         {
-            var h = new CloudHeaders();
+            var headers = new CloudHeaders();
             for (int i = 0; i < Headers.Length; i += 2)
             {
                 if ( i + 1 < Headers.Length)
                 {
-                    h.Add(new CloudHeader(Headers[i].ToString(), Headers[i + 1].ToString()));
+                    headers.Add(new CloudHeader(Headers[i].ToString(), Headers[i + 1].ToString()));
                 }
                 else
                 {
-                    h.Add(new CloudHeader(Headers[i].ToString(), string.Empty));
+                    headers.Add(new CloudHeader(Headers[i].ToString(), string.Empty));
                 }
             }
-            WriteObject(h);
+            WriteObject(headers);
         }
     }
 }

@@ -29,18 +29,18 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
 
         protected override void ProcessRecord()
         {
-            var p = new CloudPolicy(PrivateKey, KeyPairId);
+            var policy = new CloudPolicy(PrivateKey, KeyPairId);
 
             if (IsCanned.ToBool())
             {
-                p.IsCanned = true;
+                policy.IsCanned = true;
             } else
             {
-                p.IpRange = IpRange;
-                p.Resource = Resource;
+                policy.IpRange = IpRange;
+                policy.Resource = Resource;
             }
 
-            WriteObject(p);
+            WriteObject(policy);
         }
     }
 }

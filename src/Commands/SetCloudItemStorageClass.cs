@@ -108,9 +108,9 @@ namespace TorbeRo.Explorer.PSSnapIn.Commands
 				items = GetItems(Item as CloudFolder);
 			}
 
-		    StorageClass scls = CopyCloudItem.StringToStorageClass(StorageClass);
+		    StorageClass storageClass = CopyCloudItem.StringToStorageClass(StorageClass);
 		    
-		    UpdateStorageClassCommandArgs commonArguments = new UpdateStorageClassCommandArgs(scls);
+		    UpdateStorageClassCommandArgs commonArguments = new UpdateStorageClassCommandArgs(storageClass);
 		    
 		    CloudCommonArgs cloudArgs = new CloudCommonArgs();
 		    cloudArgs.DestinationSseCustomerKey = SseValidationHelper.ValidateSseKeyParameter(SourceSseCustomerKey);

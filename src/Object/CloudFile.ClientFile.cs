@@ -9,8 +9,8 @@ namespace TorbeRo.Explorer.PSSnapIn.Object
 			get { return (TorbeRo.Client.IO.CloudFile)Item; }
 		}
 
-		internal CloudFile(TorbeRo.Client.IO.CloudFile folder)
-			: base(folder)
+		internal CloudFile(TorbeRo.Client.IO.CloudFile file)
+			: base(file)
 		{
 		}
 	}

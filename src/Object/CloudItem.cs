@@ -10,28 +10,28 @@ namespace TorbeRo.Explorer.PSSnapIn.Object
 {
     public class CloudItem
     {
-        private readonly ICloudClientFolderItem folder;
+        private readonly ICloudClientFolderItem item;
 
-        internal ICloudClientFolderItem Item { get { return folder; } }
+        internal ICloudClientFolderItem Item { get { return item; } }
 
         /// <summary>
         /// Ctor
         /// </summary>
-        internal CloudItem(ICloudClientFolderItem folder)
+        internal CloudItem(ICloudClientFolderItem item)
         {
-            this.folder = folder;
+            this.item = item;
         }
 
         public string DisplayName
         {
-            get { return folder.Name(); }
+            get { return item.Name(); }
         }
 
         public string ModifyDate
         {
             get
             {
-                var modifyDate = folder.LastModified();
+                var modifyDate = item.LastModified();
                 return modifyDate.Equals(DateTime.MinValue) ? String.Empty : modifyDate.ToString();
             }
         }
@@ -40,7 +40,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Object
         {
             get
             {
-                var file = folder as ICloudClientFile;
+                var file = item as ICloudClientFile;
 
                 if (file != null)
                 {
@@ -53,7 +53,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Object
 
         public string StorageClass
         {
-            get { return GetStorageClass(folder); }
+            get { return GetStorageClass(item); }
         }
 
         private static string GetStorageClass(ICloudClientFolderItem item)
@@ -83,7 +83,7 @@ namespace TorbeRo.Explorer.PSSnapIn.Object
 
         public string Type
         {
-            get { return folder.Type().ToString(); }
+            get { return item.Type().ToString(); }
         }
     }
 }

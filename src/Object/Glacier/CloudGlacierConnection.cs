@@ -156,8 +156,8 @@ namespace TorbeRo.Explorer.PSSnapIn.Object.Glacier
 	{
 		public Vault Vault { get { return (Vault)Item; } }
 
-		public PSVault(CloudGlacierConnection connection, Client.IO.CloudFolder f)
-			: base(f)
+		public PSVault(CloudGlacierConnection connection, Client.IO.CloudFolder folder)
+			: base(folder)
 		{
 			Connection = connection;
 		}
